@@ -1,0 +1,40 @@
+using System;
+
+namespace LicenseUpdate
+{
+    public static partial class DriverScanner
+    {
+        private static void Route(LogMessage message)
+        {
+            // Every send path ends here.
+            RaiseScanCompleted(message);
+        }
+
+        private static void SendDefault(string text)
+        {
+            Route(new LogMessage(LogCategories.a, text));
+        }
+
+        private static void SendHome(string text)
+        {
+            Route(new LogMessage(LogCategories.h, text));
+        }
+
+        private static void Handle(string text)
+        {
+            // While IsEnabled is false the text is dropped, unlike SendDefault, which always
+            // routes the same category.
+            if (!IsEnabled)
+            {
+                return;
+            }
+            Route(new LogMessage(LogCategories.a, text));
+        }
+
+        public sealed class ScanHandler
+        {
+            [NonSerialized]
+            internal string Content;
+        }
+    }
+}
