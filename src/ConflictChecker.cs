@@ -219,16 +219,16 @@ using System.ServiceProcess;
    {
      // A single space rather than an empty string, so the blank line gets through the null check
      // and still reaches subscribers.
-     Log(new LogMessage(LogCategories.Information, " "));
+     Log(new LogMessage(LogCategories.a, " "));
    }
 
    private static void LogInfo(string text)
    {
-     Log(new LogMessage(LogCategories.Information, text));
+     Log(new LogMessage(LogCategories.a, text));
    }
 
    private static void LogError(object sender, string text)
    {
-     Log(new LogMessage(sender, LogCategories.Error, text));
+     Log(new LogMessage(sender, LogCategories.h, text));
    }
  }

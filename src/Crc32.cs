@@ -1,5 +1,5 @@
 public class Crc32 {
-   private static uint[] crcTable;
+   protected static uint[] crcTable;
    /// <summary>
    /// Obtiene el CRC de los datos.
    /// </summary>
@@ -90,5 +90,16 @@ public class Crc32 {
          valor >>= 1;
       }
       return resultado;
+   }
+}
+
+/// <summary>
+/// One CRC-32 step on the table of Crc32: folds one byte into a running value.
+/// </summary>
+public class Crc : Crc32 {
+   public static uint a (uint crc, byte value) {
+      if (crcTable == null)
+         new Crc32 ();
+      return crc >> 8 ^ crcTable [(int)crc & 255 ^ value];
    }
 }

@@ -18,7 +18,7 @@ public static partial class DriverScanner
 				return;
 			}
 			string[] subKeyNames = key.GetSubKeyNames();
-			if (LicenseLineUtil.d(subKeyNames))
+			if (LicenseLineUtil.IsNullOrEmpty(subKeyNames))
 			{
 				return;
 			}
@@ -40,7 +40,7 @@ public static partial class DriverScanner
 					}
 					catch (Exception ex)
 					{
-						b(text + ": " + ex.Message);
+						SendHome(text + ": " + ex.Message);
 					}
 				}
 				finally

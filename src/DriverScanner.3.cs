@@ -59,17 +59,17 @@ public static partial class DriverScanner
 
     public static LicenseEntry FindProcessEntry(string name)
     {
-        if (p() == null || p().Count <= 0)
+        if (GetSystemDrivers() == null || GetSystemDrivers().Count <= 0)
         {
             return null;
         }
-        foreach (LicenseEntry entry in p())
+        foreach (LicenseEntry entry in GetSystemDrivers())
         {
             if (entry == null)
             {
                 continue;
             }
-            if (string.Compare(name, entry.e(), true) == 0)
+            if (string.Compare(name, entry.DisplayName(), true) == 0)
             {
                 return entry;
             }
@@ -83,13 +83,13 @@ public static partial class DriverScanner
         // output and drops duplicates, and the first entry found for a name wins.
         SortedList sorted = new SortedList(10);
 
-        if (p() == null || !SystemDriversScanned)
+        if (GetSystemDrivers() == null || !SystemDriversScanned)
         {
             ScanSystemDrivers();
         }
-        foreach (LicenseEntry entry in p())
+        foreach (LicenseEntry entry in GetSystemDrivers())
         {
-            string name = entry.e();
+            string name = entry.DisplayName();
             if (name != null)
             {
                 name = name.ToLower();
@@ -122,16 +122,16 @@ public static partial class DriverScanner
             }
         }
 
-        if (o() == null || !PnpDriversScanned)
+        if (GetPnpDrivers() == null || !PnpDriversScanned)
         {
             ScanPnpDrivers();
         }
-        foreach (LicenseEntry entry in o())
+        foreach (LicenseEntry entry in GetPnpDrivers())
         {
             string name = entry.g();
             if (string.IsNullOrEmpty(name))
             {
-                name = entry.f();
+                name = entry.DeviceName();
             }
             if (string.IsNullOrEmpty(name))
             {
@@ -146,9 +146,9 @@ public static partial class DriverScanner
             }
             // Appends the value from d() when the name doesn't already contain it, so devices with
             // the same name get distinct keys instead of being dropped as duplicates.
-            if (!string.IsNullOrEmpty(entry.d()) && !name.Contains(entry.d()))
+            if (!string.IsNullOrEmpty(entry.Detail()) && !name.Contains(entry.Detail()))
             {
-                name = string.Format("{0} {1}", name, entry.d());
+                name = string.Format("{0} {1}", name, entry.Detail());
             }
             if (!sorted.Contains(name))
             {

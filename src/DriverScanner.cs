@@ -231,7 +231,7 @@ public static partial class DriverScanner
 			value = value.ToLower();
 			// Empty segments are dropped, so doubled or trailing separators add no blank entries.
 			string[] parts = value.Split(PathSeparators, StringSplitOptions.RemoveEmptyEntries);
-			if (StringArrayHelper.IsNullOrEmpty(parts))
+			if (LicenseLineUtil.IsNullOrEmpty(parts))
 			{
 				return result;
 			}
@@ -316,7 +316,7 @@ public static partial class DriverScanner
 					{
 						// A sub-key that fails to open is logged and skipped, and its siblings are
 						// still walked.
-						LogError(subKeyName + ": " + ex.Message);
+						SendHome(subKeyName + ": " + ex.Message);
 					}
 				}
 				finally
@@ -362,7 +362,7 @@ public static partial class DriverScanner
 				return;
 			}
 
-			AddUpdateName(updateName, list);
+			AddKbNumber(updateName, list);
 		}
 		catch
 		{
@@ -386,7 +386,7 @@ public static partial class DriverScanner
 				key = baseKey.OpenSubKey(ServicingKeyPath, false);
 				if (key != null)
 				{
-					CollectPackagesFromKey("Component Based Servicing", key, packages);
+					CollectKbNumbers("Component Based Servicing", key, packages);
 				}
 			}
 		}

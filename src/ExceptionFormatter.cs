@@ -685,6 +685,15 @@ public static partial class ExceptionFormatter
 
     private static void AppendStackTrace(ref StringBuilder builder, string stackTrace)
     {
+        if (string.IsNullOrEmpty(stackTrace))
+        {
+            return;
+        }
+        builder.AppendLine("   Stack:");
+        foreach (string line in LicenseLineUtil.a(LicenseLineUtil.a(stackTrace)))
+        {
+            builder.AppendLine("      " + line.Trim());
+        }
     }
 
     /// <summary>

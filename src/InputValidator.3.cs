@@ -33,14 +33,14 @@ public static partial class InputValidator
             return false;
         }
 
-        // Starts as lacking privileges; only an Administrator, or a Power User when Elevation.f()
+        // Starts as lacking privileges; only an Administrator, or a Power User when Elevation.AllowsPowerUsers()
         // holds, clears it.
         bool lacksPrivileges = true;
         if (PrivilegeChecker.IsAdministrator())
         {
             lacksPrivileges = false;
         }
-        else if (Elevation.f() && PrivilegeChecker.IsPowerUser())
+        else if (Elevation.AllowsPowerUsers() && PrivilegeChecker.IsPowerUser())
         {
             lacksPrivileges = false;
         }
@@ -49,7 +49,7 @@ public static partial class InputValidator
         // the rights stops here.
         if (lacksPrivileges)
         {
-            string suffix = Elevation.f() ? " or Power User" : "";
+            string suffix = Elevation.AllowsPowerUsers() ? " or Power User" : "";
             WriteDetail(null, "You must be logged in as an Administrator" + suffix);
             WriteDetail(null, "to install licenses on this Windows platform.");
             if (IsElevated)
@@ -109,9 +109,9 @@ public static partial class InputValidator
         LicenseKind licenseFileKind = LicenseKind.Unknown;
         string selectedPath = null;
 
-        // A caller-supplied file is used only if licenseFile.b() holds; otherwise the user must
+        // A caller-supplied file is used only if licenseFile.Exists() holds; otherwise the user must
         // browse to one.
-        if (licenseFile == null || !licenseFile.b())
+        if (licenseFile == null || !licenseFile.Exists())
         {
             WriteSeparator();
             WriteInfo("Browse to and select the License.txt file...");
@@ -184,28 +184,28 @@ public static partial class InputValidator
             WriteInfo("Reading License.txt file");
             WriteInfo("File: " + licensePath);
             licenseFile = new LicenseFile();
-            licenseFile.a(licensePath);
+            licenseFile.Load(licensePath);
         }
 
         // If the chosen file does not exist, licenseFileLockNumber stays -1 and the run goes on,
         // so the summary and analysis can still report the database and lock.
-        if (licenseFile.b())
+        if (licenseFile.Exists())
         {
-            string[] licenseLines = licenseFile.a();
+            string[] licenseLines = licenseFile.ReadLines();
             // An empty file is an error here, but an empty database further down only means
             // nothing is installed.
-            if (LicenseBase.b(licenseLines))
+            if (LicenseBase.IsEmpty(licenseLines))
             {
                 WriteDetail(null, "License.txt file is empty [no licenses to install]");
                 return false;
             }
-            if (!LicenseBase.a(licenseLines))
+            if (!LicenseBase.IsValid(licenseLines))
             {
                 return false;
             }
-            licenseFile.a(licenseLines);
-            licenseFileKind = ((LicenseBase)licenseFile).c();
-            licenseFileLockNumber = licenseFile.d();
+            licenseFile.Parse(licenseLines);
+            licenseFileKind = ((LicenseBase)licenseFile).GetKind();
+            licenseFileLockNumber = licenseFile.LockNumber();
             // Both 0 and negative lock numbers are rejected. Resetting to -1 keeps the "not known"
             // rule even though the method returns right after.
             if (licenseFileLockNumber < 0)
@@ -229,22 +229,22 @@ public static partial class InputValidator
         WriteInfo("Reading license database file");
         WriteInfo("File: " + databasePath);
         LicenseDatabase2 database = new LicenseDatabase2(databasePath);
-        if (!database.b())
+        if (!database.Exists())
         {
             WriteInfo("Database does not exist [no licenses installed]");
         }
         else
         {
-            string[] databaseLines = database.a();
-            if (LicenseBase.b(databaseLines))
+            string[] databaseLines = database.ReadLines();
+            if (LicenseBase.IsEmpty(databaseLines))
             {
                 WriteInfo("Database is empty [no licenses installed]");
             }
-            else if (LicenseBase.a(databaseLines))
+            else if (LicenseBase.IsValid(databaseLines))
             {
-                database.a(databaseLines);
-                databaseKind = ((LicenseBase)database).c();
-                databaseLockNumber = ((LicenseBase)database).d();
+                database.Parse(databaseLines);
+                databaseKind = ((LicenseBase)database).GetKind();
+                databaseLockNumber = ((LicenseBase)database).LockNumber();
                 // Unlike the license file, a bad database lock number does not stop the run; the
                 // database is treated as holding no licenses.
                 if (databaseLockNumber < 0)
@@ -408,7 +408,7 @@ public static partial class InputValidator
         if (databaseLockNumber != -1)
         {
             WriteInfo("      Lock number:   " + databaseLockNumber.ToString());
-            WriteInfo("      License type: " + LicenseTypeFormatter.a(databaseKind));
+            WriteInfo("      License type: " + LicenseTypeFormatter.Format(databaseKind));
         }
         else
         {
@@ -419,7 +419,7 @@ public static partial class InputValidator
         if (licenseFileLockNumber != -1)
         {
             WriteInfo("      Lock number:   " + licenseFileLockNumber.ToString());
-            WriteInfo("      License type: " + LicenseTypeFormatter.a(licenseFileKind));
+            WriteInfo("      License type: " + LicenseTypeFormatter.Format(licenseFileKind));
         }
         else
         {
@@ -440,15 +440,15 @@ public static partial class InputValidator
         dllInfo.Load(appDirectory);
         WriteSeparator();
         WriteInfo("   sx32w.dll");
-        if (!string.IsNullOrEmpty(dllInfo.Version()))
+        if (!string.IsNullOrEmpty(dllInfo.Version))
         {
-            WriteInfo("      Version: " + dllInfo.Version());
+            WriteInfo("      Version: " + dllInfo.Version);
         }
-        if (!string.IsNullOrEmpty(dllInfo.Size()))
+        if (!string.IsNullOrEmpty(dllInfo.Size))
         {
-            WriteInfo("      Length: " + dllInfo.Size());
+            WriteInfo("      Length: " + dllInfo.Size);
         }
-        if (!dllInfo.Exists())
+        if (!dllInfo.Exists)
         {
             WriteSeparator();
             WriteDetail(null, "      The sx32w.dll file is missing from the directory from which this utility was launched.");
@@ -461,38 +461,38 @@ public static partial class InputValidator
         driverChecker.Scan();
         WriteSeparator();
         WriteInfo("   Sentinel Driver");
-        WriteInfo(string.Format("{0}Installer version: {1}", "      ", driverChecker.DescribeDriver()));
-        WriteInfo(string.Format("{0}Driver version:    {1}", "      ", driverChecker.DriverStatusText()));
-        WriteInfo(string.Format("{0}Driver running:    {1}", "      ", driverChecker.LockPresent()));
-        WriteInfo(string.Format("{0}Driver state:      {1}", "      ", driverChecker.DriverPath()));
+        WriteInfo(string.Format("{0}Installer version: {1}", "      ", driverChecker.DescribeDriver));
+        WriteInfo(string.Format("{0}Driver version:    {1}", "      ", driverChecker.DriverStatusText));
+        WriteInfo(string.Format("{0}Driver running:    {1}", "      ", driverChecker.LockPresent));
+        WriteInfo(string.Format("{0}Driver state:      {1}", "      ", driverChecker.DriverPath));
         WriteInfo(string.Format("{0}Drivers detected:", "      "));
-        if (driverChecker.Devices() != null && driverChecker.Devices().Count > 0)
+        if (driverChecker.Devices != null && driverChecker.Devices.Count > 0)
         {
-            foreach (LicenseEntry device in driverChecker.Devices())
+            foreach (LicenseEntry device in driverChecker.Devices)
             {
-                string deviceName = device.e();
+                string deviceName = device.DisplayName();
                 if (string.IsNullOrEmpty(deviceName))
                 {
-                    deviceName = device.f();
+                    deviceName = device.DeviceName();
                 }
                 if (!string.IsNullOrEmpty(deviceName)
-                    && !string.IsNullOrEmpty(device.d())
-                    && !deviceName.Contains(device.d()))
+                    && !string.IsNullOrEmpty(device.Detail())
+                    && !deviceName.Contains(device.Detail()))
                 {
-                    deviceName = string.Format("{0} {1}", deviceName, device.d());
+                    deviceName = string.Format("{0} {1}", deviceName, device.Detail());
                 }
                 WriteInfo(string.Format("{0}{1}", "            ", deviceName));
             }
         }
-        WriteInfo(string.Format("{0}Detected lock:     {1}", "      ", driverChecker.IsInstalled()));
+        WriteInfo(string.Format("{0}Detected lock:     {1}", "      ", driverChecker.IsInstalled));
         WriteSeparator();
 
         // Skipped when the driver could not be created or reported a Mode of 0, so driverLock is
         // never dereferenced while null.
         if (driverLock != null && driverLock.Mode() > 0)
         {
-            // As written, a Valid state is the one that blocks the install as outdated.
-            if (driverLock.CheckVersionStatus() == DriverLock.VersionState.Valid)
+            // An Outdated driver blocks the install.
+            if (driverLock.CheckVersionStatus() == DriverLock.VersionState.Outdated)
             {
                 WriteDetail(null, "      This driver version is outdated and is no longer supported.");
                 WriteError("      You must upgrade your Sentinel USB drivers before continuing...");
@@ -612,14 +612,14 @@ public static partial class InputValidator
                 mismatchMessage = "The detected lock and License.txt match, and are for the same lock, BUT,\nthey do not match the installed license database file.\n\tLicense database lock number:\t" + databaseLockNumber.ToString() + "\n\tLock number:\t\t" + lockNumber.ToString() + "\n\tLicense.txt lock number:\t\t" + licenseFileLockNumber.ToString() + "\n\nOptions:\n1. select OK to delete the existing license DB for lock " + databaseLockNumber.ToString() + ", and\nthen retry and browse to the same License.txt file for lock " + licenseFileLockNumber.ToString() + ", or\n\n2. select CANCEL to quit this license update,\nthen retry and browse to the correct License.txt file for lock " + expectedLockNumber.ToString() + ".\n";
             }
             else if (databaseLockNumber != -1 && licenseFileLockNumber != -1 && databaseLockNumber == licenseFileLockNumber
-                && ((LicenseBase)licenseFile).c() == LicenseKind.SUL && ((LicenseBase)database).c() == LicenseKind.MUL)
+                && ((LicenseBase)licenseFile).GetKind() == LicenseKind.SUL && ((LicenseBase)database).GetKind() == LicenseKind.MUL)
             {
                 mismatch = true;
                 mismatchTitle = "Unable to install SUL licenses into an MUL database";
                 mismatchMessage = "Unable to install SUL license(s) into an MUL database\n\tLicense database lock number:\t" + databaseLockNumber.ToString() + " (" + ((LicenseBase)database).b() + ")\n\tLicense.txt lock number:\t\t" + licenseFileLockNumber.ToString() + " (" + ((LicenseBase)licenseFile).b() + ")\n\nOptions:\n1. select OK to delete the existing license DB for lock " + databaseLockNumber.ToString() + ", \nthen retry and browse to the same License.txt file for lock " + licenseFileLockNumber.ToString() + ", or\n\n2. select CANCEL to quit this license update, \nthen retry and browse to the correct License.txt file for lock " + expectedLockNumber.ToString() + ".\n";
             }
             else if (databaseLockNumber != -1 && licenseFileLockNumber != -1 && databaseLockNumber == licenseFileLockNumber
-                && ((LicenseBase)licenseFile).c() == LicenseKind.MUL && ((LicenseBase)database).c() == LicenseKind.SUL)
+                && ((LicenseBase)licenseFile).GetKind() == LicenseKind.MUL && ((LicenseBase)database).GetKind() == LicenseKind.SUL)
             {
                 mismatch = true;
                 mismatchTitle = "Unable to install MUL licenses into an SUL database";

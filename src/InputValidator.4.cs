@@ -28,7 +28,7 @@ public static partial class InputValidator
         String l_lin = null;
         var l_pos = -1;
 
-        ExtendedLicenseRecord l_licence = null;
+        ExtendedLicenseRecord l_licence = default( ExtendedLicenseRecord );
 
         Boolean l_limited = false;
         Boolean l_multi_user = false;
@@ -44,12 +44,12 @@ public static partial class InputValidator
         WriteSeparator();
         WriteInfo( "Proceeding to enter license(s) for lock " + lockNumber.ToString() );
 
-        WriteInfo( "Reading file: " + licenseFile.c() );
-        l_all = licenseFile.a();
+        WriteInfo( "Reading file: " + licenseFile.FilePath() );
+        l_all = licenseFile.ReadLines();
 
         // An empty licence file ends here, before the database is opened, so nothing is read or
         // saved.
-        if ( LicenseLineUtil.d( l_all ) )
+        if ( LicenseLineUtil.IsNullOrEmpty( l_all ) )
         {
             WriteDetail( null, "No licenses to install" );
             return false;
@@ -58,11 +58,11 @@ public static partial class InputValidator
         l_trial = false;
 
         var l_sr = new LicenseDatabase2( databasePath );
-        l_db_lines = l_sr.a();
+        l_db_lines = l_sr.ReadLines();
 
         // A non-empty database whose parsed value is 0 sets the trial flag, which forces a save at
         // the end even if no key from the file is accepted.
-        if ( !LicenseLineUtil.d( l_db_lines ) && LicenseDatabase.ParseUInt( l_db_lines ) == 0u )
+        if ( !LicenseLineUtil.IsNullOrEmpty( l_db_lines ) && LicenseDatabase.ParseUInt( l_db_lines ) == 0u )
             l_trial = true;
 
         l_license = LicenseDatabase.Create( databasePath );
@@ -325,7 +325,7 @@ public static partial class InputValidator
                 // The current date is used here and startTime is ignored. For example, months = 12
                 // gives today plus one year, converted to a code.
                 var lDate = DateTime.Now;
-                return BufferConverter.b( lDate.AddMonths( months ) );
+                return BufferConverter.a( lDate.AddMonths( months ) );
             }
             else
                 return (uint) months;
@@ -343,7 +343,7 @@ public static partial class InputValidator
 
         try
         {
-            var l_folder = LicenseDatabase2.g();
+            var l_folder = LicenseDatabase2.GetMigratedFolder();
 
             if ( !Directory.Exists( l_folder ) )
             {

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.IO;
 using System.Windows.Forms;
+using static ConflictChecker;
 
 public static partial class InputValidator
 {
@@ -289,14 +290,14 @@ public static partial class InputValidator
 
         // Power User membership counts only on platforms where Elevation reports that the group is
         // supported.
-        if (Elevation.SupportsPowerUsers() && PrivilegeChecker.IsPowerUser())
+        if (Elevation.AllowsPowerUsers() && PrivilegeChecker.IsPowerUser())
         {
             bInsufficient = false;
         }
 
         if (bInsufficient)
         {
-            string sPowerUser = Elevation.SupportsPowerUsers() ? " or Power User" : "";
+            string sPowerUser = Elevation.AllowsPowerUsers() ? " or Power User" : "";
             WriteDetail(null, "   You must be logged in as an Administrator" + sPowerUser);
             WriteDetail(null, "   to synchronize the license databases on this Windows platform.");
             MessageBox.Show("You must be logged in as an Administrator" + sPowerUser + " to synchronize the license databases on this Windows platform.", "Unable to proceed", MessageBoxButtons.OK);

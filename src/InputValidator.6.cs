@@ -25,13 +25,13 @@ public static partial class InputValidator
         {
             insufficientRights = false;
         }
-        if (Elevation.IsPowerUserAllowed() && PrivilegeChecker.IsPowerUser())
+        if (Elevation.AllowsPowerUsers() && PrivilegeChecker.IsPowerUser())
         {
             insufficientRights = false;
         }
         if (insufficientRights)
         {
-            string alternative = Elevation.IsPowerUserAllowed() ? " or Power User" : "";
+            string alternative = Elevation.AllowsPowerUsers() ? " or Power User" : "";
             WriteDetail(null, "You must be logged in as an Administrator" + alternative);
             WriteDetail(null, "to upgrade licenses on this Windows platform.");
             if (IsElevated)
@@ -548,15 +548,15 @@ public static partial class InputValidator
         driverFile.Load(appDirectory);
         WriteSeparator();
         WriteInfo("   sx32w.dll");
-        if (!string.IsNullOrEmpty(driverFile.Version()))
+        if (!string.IsNullOrEmpty(driverFile.Version))
         {
-            WriteInfo("      Version: " + driverFile.Version());
+            WriteInfo("      Version: " + driverFile.Version);
         }
-        if (!string.IsNullOrEmpty(driverFile.Size()))
+        if (!string.IsNullOrEmpty(driverFile.Size))
         {
-            WriteInfo("      Length: " + driverFile.Size());
+            WriteInfo("      Length: " + driverFile.Size);
         }
-        if (!driverFile.Exists())
+        if (!driverFile.Exists)
         {
             WriteSeparator();
             WriteDetail(null, "      The sx32w.dll file is missing from the directory from which this utility was launched.");
@@ -569,14 +569,14 @@ public static partial class InputValidator
         driverChecker.Scan();
         WriteSeparator();
         WriteInfo("   Sentinel Driver");
-        WriteInfo(string.Format("{0}Installer version: {1}", "      ", driverChecker.DescribeDriver()));
-        WriteInfo(string.Format("{0}Driver version:    {1}", "      ", driverChecker.DriverStatusText()));
-        WriteInfo(string.Format("{0}Driver running:    {1}", "      ", driverChecker.LockPresent()));
-        WriteInfo(string.Format("{0}Driver state:      {1}", "      ", driverChecker.DriverPath()));
+        WriteInfo(string.Format("{0}Installer version: {1}", "      ", driverChecker.DescribeDriver));
+        WriteInfo(string.Format("{0}Driver version:    {1}", "      ", driverChecker.DriverStatusText));
+        WriteInfo(string.Format("{0}Driver running:    {1}", "      ", driverChecker.LockPresent));
+        WriteInfo(string.Format("{0}Driver state:      {1}", "      ", driverChecker.DriverPath));
         WriteInfo(string.Format("{0}Drivers detected:", "      "));
-        if (driverChecker.Devices() != null && driverChecker.Devices().Count > 0)
+        if (driverChecker.Devices != null && driverChecker.Devices.Count > 0)
         {
-            foreach (LicenseEntry device in driverChecker.Devices())
+            foreach (LicenseEntry device in driverChecker.Devices)
             {
                 string deviceText = device.DisplayName();
                 if (string.IsNullOrEmpty(deviceText))
@@ -594,7 +594,7 @@ public static partial class InputValidator
                 WriteInfo(string.Format("{0}{1}", "            ", deviceText));
             }
         }
-        WriteInfo(string.Format("{0}Detected lock:     {1}", "      ", driverChecker.IsInstalled()));
+        WriteInfo(string.Format("{0}Detected lock:     {1}", "      ", driverChecker.IsInstalled));
         WriteSeparator();
 
         // Version checks are skipped when the driver mode is unknown.
@@ -604,9 +604,9 @@ public static partial class InputValidator
         }
         else
         {
-            // A state of Valid here stops the upgrade, with the message that drivers must be
-            // upgraded first.
-            if (driverLock.CheckVersionStatus() == DriverLock.VersionState.Valid)
+            // An Outdated driver stops the upgrade, with the message that drivers must be upgraded
+            // first.
+            if (driverLock.CheckVersionStatus() == DriverLock.VersionState.Outdated)
             {
                 WriteDetail(null, "      This driver version is outdated and is no longer supported.");
                 WriteError("      You must upgrade your Sentinel USB drivers before continuing...");
@@ -767,7 +767,7 @@ public static partial class InputValidator
 
         // The return value of the whole upgrade is the install result. A lock that was renumbered
         // but whose licences failed to install still returns false.
-        bool installed = InstallLicenses(true, databasePath, licenseFile);
+        bool installed = UpdateLicenses(true, databasePath, licenseFile);
         WriteSeparator();
 
         if (installed)

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.Text;
 using System.Diagnostics;
 using System.IO;
+using static ConflictChecker;
 
 public static partial class InputValidator
 {
@@ -366,7 +367,7 @@ public static partial class InputValidator
         lockNumber = -1;
         database = new LicenseDatabase2(filename);
 
-        entries = database.ReadEntries();
+        entries = database.ReadLines();
         // An empty or badly formed file is rejected before parsing. Nothing has been changed on
         // disk up to this point.
         if (LicenseBase.IsEmpty(entries))
@@ -375,14 +376,14 @@ public static partial class InputValidator
             return false;
         }
 
-        if (!LicenseBase.IsWellFormed(entries))
+        if (!LicenseBase.IsValid(entries))
         {
             return false;
         }
 
-        database.ParseEntries(entries);
-        database.Prepare();
-        lockNumber = database.ReadLockNumber();
+        database.Parse(entries);
+        database.Verify();
+        lockNumber = database.LockNumber();
 
         // A negative lock number means an invalid one and zero means none could be found; both are
         // rejected with different messages.
@@ -398,14 +399,14 @@ public static partial class InputValidator
             return false;
         }
 
-        legacyExists = File.Exists(LicenseDatabase2.LegacyDatabasePath());
+        legacyExists = File.Exists(LicenseDatabase2.GetLegacyFile());
         legacyLock = -1;
 
         // A legacy database that exists but loads no entries is treated as absent, so the prompt
         // below does not report its lock.
         if (legacyExists)
         {
-            legacy = new LicenseDatabase(LicenseDatabase2.LegacyDatabasePath());
+            legacy = new LicenseDatabase(LicenseDatabase2.GetLegacyFile());
             if (legacy.Load(true, false) > 0)
             {
                 legacyLock = legacy.GetLockNumber();
@@ -416,12 +417,12 @@ public static partial class InputValidator
             }
         }
 
-        migratedExists = File.Exists(LicenseDatabase2.MigratedDatabasePath());
+        migratedExists = File.Exists(LicenseDatabase2.GetMigratedFile());
         migratedLock = -1;
 
         if (migratedExists)
         {
-            migrated = new LicenseDatabase(LicenseDatabase2.MigratedDatabasePath());
+            migrated = new LicenseDatabase(LicenseDatabase2.GetMigratedFile());
             if (migrated.Load(true, false) > 0)
             {
                 migratedLock = migrated.GetLockNumber();
@@ -499,7 +500,7 @@ public static partial class InputValidator
         {
             WriteSeparator();
             WriteInfo("Copying new database to migrated database folder");
-            File.Copy(filename, LicenseDatabase2.MigratedDatabasePath());
+            File.Copy(filename, LicenseDatabase2.GetMigratedFile());
             WriteInfo("   Done");
         }
         catch (Exception exception)

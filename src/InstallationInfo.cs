@@ -65,7 +65,7 @@ public class InstallationInfo
 		}
 		string text2;
 		// Any line without an "(x86)" token is treated as 64-bit.
-		if (StringArrayHelper.a(array, "(x86)"))
+		if (LicenseLineUtil.a(array, "(x86)"))
 		{
 			text2 = "(x86)";
 		}

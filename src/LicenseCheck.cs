@@ -166,7 +166,7 @@ public class DriverChecker
             {
                 // Mode is cast to int because System.Version takes int parts; the version is only
                 // set when Initialize returns 0, so on failure DriverVersion stays null.
-                DriverVersion = new System.Version((int)lockDevice.Mode, lockDevice.Level, lockDevice.Channel);
+                DriverVersion = new System.Version((int)lockDevice.Mode(), lockDevice.Level(), lockDevice.Channel());
             }
             // IsInstalled is set even when Initialize fails, as long as no exception is thrown.
             IsInstalled = lockDevice.IsReady;
@@ -179,7 +179,7 @@ public class DriverChecker
                 // Channel be read, so a version can be shown even when initialization threw.
                 if (errorLevel >= 9 && lockDevice != null)
                 {
-                    DriverVersion = new System.Version((int)lockDevice.Mode, lockDevice.Level, lockDevice.Channel);
+                    DriverVersion = new System.Version((int)lockDevice.Mode(), lockDevice.Level(), lockDevice.Channel());
                 }
             }
             catch

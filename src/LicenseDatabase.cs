@@ -101,7 +101,7 @@ public class LicenseDatabase
 		int count = this.licenses.Count;
 		int lockNumber = -1;
 		uint port = 0;
-		BufferConverter.b(DateTime.Now);
+		BufferConverter.a(DateTime.Now);
 		uint now = TimeFormatter.CurrentUnixTime();
 		for (int index = 0; index < this.licenses.Count; index++)
 		{
@@ -185,8 +185,8 @@ public class LicenseDatabase
 			return 0;
 		}
 		LicenseDatabase2 file = new LicenseDatabase2(path);
-		string[] lines = file.a();
-		if (LicenseLineUtil.d(lines))
+		string[] lines = file.ReadLines();
+		if (LicenseLineUtil.IsNullOrEmpty(lines))
 		{
 			LogInfo("No licenses installed");
 			return -1;
@@ -194,7 +194,7 @@ public class LicenseDatabase
 		uint storedChecksum = ParseUInt(lines);
 		lines = this.RemoveTrailer(lines);
 		uint computedChecksum = this.ComputeChecksum(lines);
-		if (LicenseLineUtil.d(lines))
+		if (LicenseLineUtil.IsNullOrEmpty(lines))
 		{
 			LogInfo("No licenses installed");
 			return -1;
@@ -305,7 +305,7 @@ public class LicenseDatabase
 
 	private uint ComputeChecksum(string[] lines)
 	{
-		if (LicenseLineUtil.d(lines))
+		if (LicenseLineUtil.IsNullOrEmpty(lines))
 		{
 			return 0;
 		}
@@ -347,7 +347,7 @@ public class LicenseDatabase
 	public static uint ParseUInt(string[] lines)
 	{
 		LogInfo("Reading file\n");
-		if (!LicenseLineUtil.d(lines))
+		if (!LicenseLineUtil.IsNullOrEmpty(lines))
 		{
 			for (int index = 0; index < lines.Length; index++)
 			{

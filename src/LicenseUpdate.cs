@@ -277,6 +277,34 @@ public class LogWriter
 
     private static MessageHandler _ErrorRaised;
 
+    public static void SubscribeErrorRaised(MessageHandler value)
+    {
+        MessageHandler current = _ErrorRaised;
+        MessageHandler previous;
+
+        do
+        {
+            previous = current;
+            MessageHandler combined = (MessageHandler)Delegate.Combine(previous, value);
+            current = System.Threading.Interlocked.CompareExchange(ref _ErrorRaised, combined, previous);
+        }
+        while ((object)current != (object)previous);
+    }
+
+    public static void UnsubscribeErrorRaised(MessageHandler value)
+    {
+        MessageHandler current = _ErrorRaised;
+        MessageHandler previous;
+
+        do
+        {
+            previous = current;
+            MessageHandler removed = (MessageHandler)Delegate.Remove(previous, value);
+            current = System.Threading.Interlocked.CompareExchange(ref _ErrorRaised, removed, previous);
+        }
+        while ((object)current != (object)previous);
+    }
+
     protected static void RaiseErrorRaised(LogMessage e)
     {
         try
@@ -306,18 +334,18 @@ public class LogWriter
     /// </summary>
     protected static void WriteLine(string Message)
     {
-        LogWriter.ReportError(new LogMessage(LogCategories.Information, Message));
+        LogWriter.ReportError(new LogMessage(LogCategories.a, Message));
     }
 
     protected static void WriteLine(string Message, bool Done)
     {
-        LogWriter.ReportError(new LogMessage(LogCategories.Information, Message, Done));
+        LogWriter.ReportError(new LogMessage(LogCategories.a, Message, Done));
     }
 
     protected static void WriteBlankLine()
     {
         // A single space is used rather than an empty string, so the line is not empty.
-        LogWriter.ReportError(new LogMessage(LogCategories.Information, " "));
+        LogWriter.ReportError(new LogMessage(LogCategories.a, " "));
     }
 }
 

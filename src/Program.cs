@@ -95,15 +95,15 @@ public static partial class InputValidator
                 if ( database == null )
                     break;
 
-                if ( !database.FileExists() )
+                if ( !database.Exists() )
                     break;
 
-                file_text = database.ReadFile();
+                file_text = database.ReadLines();
 
                 if ( LicenseBase.IsEmpty( file_text ) )
                     break;
 
-                if ( !LicenseBase.IsFormatValid( file_text ) )
+                if ( !LicenseBase.IsValid( file_text ) )
                     break;
 
                 database.Parse( file_text );
@@ -249,10 +249,10 @@ public static partial class InputValidator
             WriteSeparator();
             WriteMessage( "Ensuring that the License Manager is stopped", true );
             // The service is stopped before the files are checked or deleted.
-            DatabaseSync.StopService( MachineName, ProtectionSalt, false );
+            DatabaseSync.b( MachineName, ProtectionSalt, false );
 
-            file_in_legacy = LicenseDatabase2.FileLegacyGet();
-            file_out_migrated = LicenseDatabase2.FileMigratedGet();
+            file_in_legacy = LicenseDatabase2.GetLegacyFile();
+            file_out_migrated = LicenseDatabase2.GetMigratedFile();
 
             // The notice is shown only when both files are missing; if either exists the user must
             // confirm first.
@@ -312,8 +312,8 @@ public static partial class InputValidator
         WriteSeparator();
         WriteMessage( "Deleting migrated and legacy license databases", true );
 
-        file_in_legacy = LicenseDatabase2.FileLegacyGet();
-        file_out_migrated = LicenseDatabase2.FileMigratedGet();
+        file_in_legacy = LicenseDatabase2.GetLegacyFile();
+        file_out_migrated = LicenseDatabase2.GetMigratedFile();
 
 
         WriteSeparator();

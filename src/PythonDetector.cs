@@ -141,7 +141,7 @@ public class PythonDetector : DetectorBase
       int i = 0;
       string[] resStringArray = LicenseLineUtil.a(mystr);
 
-      if (LicenseLineUtil.d(resStringArray))
+      if (LicenseLineUtil.IsNullOrEmpty(resStringArray))
       {
         return resStringArray;
       }
@@ -172,7 +172,7 @@ public class PythonDetector : DetectorBase
       // The -3 switch selects a Python 3 interpreter, which prints its version as
       // major.minor.micro joined with dots, one version per line.
       PythonVersions = ShellRun("py", "-3 -c \"import sys; print(*sys.version_info[:3], sep = '.')\"", "");
-      if (LicenseLineUtil.d(PythonVersions))
+      if (LicenseLineUtil.IsNullOrEmpty(PythonVersions))
       {
         return;
       }
@@ -189,7 +189,7 @@ public class PythonDetector : DetectorBase
         aE = WindowsVersion.Parse(verStr);
         // Lines that do not parse, or parse to an invalid version, are skipped without being
         // reported.
-        if (aE == null || !aE.IsVersionValid())
+        if (aE == null || !aE.IsVersionValid)
         {
           continue;
         }

@@ -499,7 +499,7 @@ public class VcRedistChecker : LogWriter
 		// is shared by every checker instance.
 		if (verboseLogging)
 		{
-			LogWriter.ReportError(new LogMessage(LogCategories.Info, msg));
+			LogWriter.ReportError(new LogMessage(LogCategories.a, msg));
 		}
 	}
 }

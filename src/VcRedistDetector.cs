@@ -632,7 +632,7 @@ public class VcRedistDetector : DetectorBase
 		{
 			// The year test here is "at least" rather than equal. For example, a request for 2015
 			// x86 is met by a scanned 2022 installation whose edition matches x86.
-			if (info != null && info.ReleaseYear() >= year && info.Edition() == edition)
+			if (info != null && info.ReleaseYear >= year && info.Edition == edition)
 				return true;
 		}
 
@@ -753,7 +753,7 @@ public class VcRedistDetector : DetectorBase
 
 				foreach (InstallationInfo info in DriverScanner.GetInstallations())
 				{
-					if (info != null && info.ReleaseYear() == releaseYear && info.Edition() == edition)
+					if (info != null && info.ReleaseYear == releaseYear && info.Edition == edition)
 						return true;
 				}
 			}
@@ -839,7 +839,7 @@ public class VcRedistDetector : DetectorBase
 	{
 		// A single space is sent instead of an empty string, so the message still has text and
 		// shows as a blank line.
-		WriteMessage(new LogMessage(LogCategories.Info, " "));
+		WriteMessage(new LogMessage(LogCategories.a, " "));
 	}
 
 	/// <summary>
@@ -847,11 +847,11 @@ public class VcRedistDetector : DetectorBase
 	/// </summary>
 	protected void WriteLine(string text, bool emphasis)
 	{
-		WriteMessage(new LogMessage(LogCategories.Info, text, emphasis));
+		WriteMessage(new LogMessage(LogCategories.a, text, emphasis));
 	}
 
 	protected void WriteLine(string text)
 	{
-		WriteMessage(new LogMessage(LogCategories.Info, text));
+		WriteMessage(new LogMessage(LogCategories.a, text));
 	}
 }

@@ -1,7 +1,5 @@
 using System;
 
-namespace LicenseUpdate
-{
     public static partial class DriverScanner
     {
         private static void Route(LogMessage message)
@@ -30,11 +28,4 @@ namespace LicenseUpdate
             }
             Route(new LogMessage(LogCategories.a, text));
         }
-
-        public sealed class ScanHandler
-        {
-            [NonSerialized]
-            internal string Content;
-        }
     }
-}

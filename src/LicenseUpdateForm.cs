@@ -1,0 +1,202 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+
+public static class Program
+{
+    [STAThread]
+    public static void Main()
+    {
+        Application.ThreadException += (sender, e) => MessageBox.Show(ExceptionFormatter.DescribeThreadException(e), "Error");
+        AppDomain.CurrentDomain.UnhandledException += (sender, e) => MessageBox.Show(ExceptionFormatter.DescribeUnhandledException(e), "Error");
+        Application.Run(new LicenseUpdateForm());
+    }
+}
+
+public static class ProductInfo
+{
+    public static string SupportEmail = "support@updater.example";
+}
+
+/// <summary>
+/// The main window: the Actions menu and the message log that every part of the program writes to.
+/// </summary>
+public class LicenseUpdateForm : Form
+{
+    public static bool TamperDetected;
+
+    private readonly RichTextBox log;
+
+    public LicenseUpdateForm()
+    {
+        Text = "Security";
+        ClientSize = new Size(900, 600);
+        log = new RichTextBox();
+        log.Dock = DockStyle.Fill;
+        log.ReadOnly = true;
+        log.WordWrap = false;
+        log.Font = new Font(FontFamily.GenericMonospace, 9f);
+
+        ToolStripMenuItem actions = new ToolStripMenuItem("&Actions");
+        actions.DropDownItems.Add("Enter license keys...", null, (sender, e) => InputValidator.UpdateLicenses(false, LicenseDatabase2.GetMigratedFile(), null));
+        actions.DropDownItems.Add("Upgrade license keys and lock...", null, (sender, e) => InputValidator.RunUpgrade(LicenseDatabase2.GetMigratedFile()));
+        actions.DropDownItems.Add("Import a license database file...", null, (sender, e) => InputValidator.ImportLicenseDatabase());
+        actions.DropDownItems.Add("Synchronize license databases", null, (sender, e) => InputValidator.SynchronizeDatabases());
+        actions.DropDownItems.Add("Migrate license database", null, (sender, e) => InputValidator.MigrateDatabase());
+        actions.DropDownItems.Add("Delete license databases...", null, (sender, e) => InputValidator.DeleteLicenseDatabases());
+        actions.DropDownItems.Add(new ToolStripSeparator());
+        actions.DropDownItems.Add("License Manager status", null, (sender, e) => InputValidator.QueryServiceStatus());
+        actions.DropDownItems.Add("Start License Manager", null, (sender, e) => InputValidator.StartService());
+        actions.DropDownItems.Add("Stop License Manager", null, (sender, e) => InputValidator.StopService());
+        actions.DropDownItems.Add(new ToolStripSeparator());
+        actions.DropDownItems.Add("Lock and driver information", null, (sender, e) => InputValidator.LogLockDriverInfo());
+        actions.DropDownItems.Add(new ToolStripSeparator());
+        actions.DropDownItems.Add("Save Messages...", null, (sender, e) => SaveMessages());
+        MenuStrip menu = new MenuStrip();
+        menu.Items.Add(actions);
+        Controls.Add(log);
+        Controls.Add(menu);
+        MainMenuStrip = menu;
+
+        InputValidator.Changed += Write;
+        ConflictChecker.MessageLogged += Write;
+        LicenseDatabase.AddLogHandler(Write);
+        DriverScanner.AddScanHandler(Write);
+        VcRedistDetector.MessageWritten += Write;
+        LogWriter.SubscribeErrorRaised(Write);
+    }
+
+    public string Messages
+    {
+        get { return log.Text; }
+    }
+
+    protected override void OnLoad(EventArgs e)
+    {
+        base.OnLoad(e);
+        Write(null, new LogMessage(LogCategories.a, "Operating system", true));
+        Write(null, new LogMessage(LogCategories.a, "   " + OsVersionInfo.GetFullOsDescription()));
+        Write(null, new LogMessage(LogCategories.a, " "));
+        Write(null, new LogMessage(LogCategories.a, ".NET Framework", true));
+        foreach (FrameworkVersion version in Enum.GetValues(typeof(FrameworkVersion)))
+        {
+            FrameworkDetector detector = new FrameworkDetector();
+            detector.SetEdition(version);
+            detector.Refresh();
+            detector.Close();
+        }
+        VersionDetector.Start(false);
+        VersionDetector.WriteBlankLine().Close();
+        VcRedistDetector redistributables = new VcRedistDetector();
+        redistributables.DetectRedistributables();
+        redistributables.WriteReport();
+    }
+
+    protected override void OnFormClosed(FormClosedEventArgs e)
+    {
+        InputValidator.Changed -= Write;
+        ConflictChecker.MessageLogged -= Write;
+        LicenseDatabase.RemoveLogHandler(Write);
+        DriverScanner.RemoveScanHandler(Write);
+        VcRedistDetector.MessageWritten -= Write;
+        LogWriter.UnsubscribeErrorRaised(Write);
+        base.OnFormClosed(e);
+    }
+
+    /// <summary>
+    /// Headings are bold; errors, instructions and warnings each have their colour.
+    /// </summary>
+    private void Write(object sender, LogMessage message)
+    {
+        if (message.Action != null)
+        {
+            UseWaitCursor = message.Action == ServiceAction.c;
+            return;
+        }
+        log.SelectionStart = log.TextLength;
+        log.SelectionLength = 0;
+        switch (message.Category)
+        {
+            case LogCategories.h:
+                log.SelectionColor = Color.Red;
+                break;
+            case LogCategories.d:
+                log.SelectionColor = Color.Blue;
+                break;
+            case LogCategories.g:
+                log.SelectionColor = Color.DarkOrange;
+                break;
+            default:
+                log.SelectionColor = Color.Black;
+                break;
+        }
+        log.SelectionFont = new Font(log.Font, message.IsHeading ? FontStyle.Bold : FontStyle.Regular);
+        log.AppendText(message.Text.TrimEnd('\n') + Environment.NewLine);
+    }
+
+    private void SaveMessages()
+    {
+        using (SaveFileDialog dialog = new SaveFileDialog())
+        {
+            dialog.Title = "Save Messages...";
+            dialog.Filter = "txt files (*.txt)|*.txt";
+            dialog.DefaultExt = ".txt";
+            if (dialog.ShowDialog(this) == DialogResult.OK)
+            {
+                File.WriteAllText(dialog.FileName, log.Text);
+            }
+        }
+    }
+}
+
+/// <summary>
+/// A message with three answers: Yes, No and Cancel, whose button texts can be set.
+/// </summary>
+public class MessageDialog : Form
+{
+    private readonly Label messageLabel = new Label();
+    private readonly Button yesButton = new Button();
+    private readonly Button noButton = new Button();
+    private readonly Button cancelButton = new Button();
+
+    public string Title { get; set; }
+    public string Message { get; set; }
+    public string YesText { get; set; }
+    public string NoText { get; set; }
+
+    public MessageDialog()
+    {
+        FormBorderStyle = FormBorderStyle.FixedDialog;
+        StartPosition = FormStartPosition.CenterParent;
+        MinimizeBox = false;
+        MaximizeBox = false;
+        AutoSize = true;
+        AutoSizeMode = AutoSizeMode.GrowAndShrink;
+        messageLabel.AutoSize = true;
+        messageLabel.Margin = new Padding(12);
+        yesButton.DialogResult = DialogResult.Yes;
+        noButton.DialogResult = DialogResult.No;
+        cancelButton.DialogResult = DialogResult.Cancel;
+        cancelButton.Text = "Cancel";
+        FlowLayoutPanel buttons = new FlowLayoutPanel();
+        buttons.AutoSize = true;
+        buttons.Dock = DockStyle.Bottom;
+        buttons.Controls.AddRange(new Control[] { yesButton, noButton, cancelButton });
+        foreach (Button button in buttons.Controls)
+        {
+            button.AutoSize = true;
+        }
+        Controls.Add(messageLabel);
+        Controls.Add(buttons);
+        CancelButton = cancelButton;
+    }
+
+    public void ApplyTexts()
+    {
+        Text = Title;
+        messageLabel.Text = Message;
+        yesButton.Text = YesText;
+        noButton.Text = NoText;
+    }
+}
