@@ -160,11 +160,11 @@ public class LicenseDatabase2 : LicenseBase
     }
 
     /// <summary>
-    /// The legacy database sits in the user's profile folder.
+    /// The legacy database sits directly in the application data folder.
     /// </summary>
     public static string GetLegacyFile()
     {
-        return Path.Combine(AppPathResolver.ResolveLocation(AppPathResolver.SpecialFolderKind.UserProfile), FileName);
+        return Path.Combine(AppPathResolver.ResolveLocation(AppPathResolver.SpecialFolderKind.ApplicationData), FileName);
     }
 
     public static string GetMigratedFolder()
