@@ -22,9 +22,12 @@ public class LicenseBase
         return File.Exists(path);
     }
 
+    /// <summary>
+    /// A missing file has no lines.
+    /// </summary>
     public string[] ReadLines()
     {
-        return File.ReadAllLines(path);
+        return Exists() ? File.ReadAllLines(path) : new string[0];
     }
 
     public string FilePath()

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -18,6 +19,22 @@ public class JobTests
             log = machine.Run("Delete license databases...", "Notice", "OK");
             Assert.Contains("Databases have been previously deleted", log);
             File.WriteAllText("/tmp/log.txt", machine.Window.Messages);
+        }
+    }
+}
+
+public class EnterKeysTests
+{
+    [Fact]
+    public void EnterInstallsTheKeysOfALicenseFile()
+    {
+        using (Machine machine = new Machine())
+        {
+            Keys.Lock(machine, 1234, 42, DateTime.Now.AddDays(-1));
+            string license = Keys.LicenseFile(machine.File("License.txt"), Keys.License(1234, LicenseKind.MUL, 0, 5));
+            string log = machine.Run("Enter license keys...", "Select the License.txt", license);
+            File.WriteAllText("/tmp/log2.txt", machine.Window.Messages);
+            Assert.Contains("Added new license to database.", log);
         }
     }
 }

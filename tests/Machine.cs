@@ -115,10 +115,12 @@ public sealed class Machine : IDisposable
             string answer = answers.Dequeue()[1];
             foreach (Control control in form.Controls)
             {
-                if (control is ComboBox && answer.StartsWith("/"))
+                if (control is ComboBox && ((ComboBox)control).DropDownStyle == ComboBoxStyle.DropDown && answer.StartsWith("/"))
                 {
+                    // The editable box is the file name: type the path, then press Open or Save.
                     control.Text = answer;
-                    answer = "Open";
+                    answer = ((Button)form.AcceptButton).Text;
+                    break;
                 }
             }
             foreach (Control control in form.Controls)
