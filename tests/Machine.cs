@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -55,6 +56,17 @@ public sealed class Machine : IDisposable
     public string Migrated
     {
         get { return LicenseDatabase2.GetMigratedFile(); }
+    }
+
+    /// <summary>
+    /// Installs the License Manager service, stopped, with the service control command.
+    /// </summary>
+    public void InstallService()
+    {
+        using (Process sc = Process.Start(new ProcessStartInfo("sc", "create lmgrd-hvdc") { UseShellExecute = false, RedirectStandardOutput = true }))
+        {
+            sc.WaitForExit();
+        }
     }
 
     public string File(string name)
@@ -140,6 +152,6 @@ public sealed class Machine : IDisposable
     {
         Window.Close();
         Window.Dispose();
-        Directory.Delete(Root, true);
+        // Root stays: the file dialogs open in the folder last picked from.
     }
 }
