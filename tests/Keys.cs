@@ -40,19 +40,31 @@ public static class Keys
     /// </summary>
     public static string Database(string path, params ExtendedLicenseRecord[] licenses)
     {
+        DatabaseOf(path, licenses);
+        return path;
+    }
+
+    public static LicenseDatabase DatabaseOf(string path, params ExtendedLicenseRecord[] licenses)
+    {
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         LicenseDatabase database = new LicenseDatabase(path);
         database.Load(false, false);
         foreach (ExtendedLicenseRecord license in licenses)
         {
-            ExpiryInfo expiry = new ExpiryInfo();
-            expiry.a = TimeFormatter.CurrentUnixTime();
-            expiry.c = license.Checksum;
-            uint start = 0, end = 0;
-            database.AddOrUpdateLicense(license, expiry, ref start, ref end);
+            Add(database, license);
         }
         database.Save();
-        return path;
+        return database;
+    }
+
+    public static bool Add(LicenseDatabase database, ExtendedLicenseRecord license)
+    {
+        ExpiryInfo expiry = new ExpiryInfo();
+        expiry.a = TimeFormatter.CurrentUnixTime();
+        expiry.b = license.TrialCount == 0 ? 0u : expiry.a + 86400u;
+        expiry.c = license.Checksum;
+        uint start = 0, end = 0;
+        return database.AddOrUpdateLicense(license, expiry, ref start, ref end);
     }
 
     /// <summary>

@@ -135,7 +135,7 @@ public sealed class Machine : IDisposable
                     break;
                 }
             }
-            foreach (Control control in form.Controls)
+            foreach (Control control in Controls(form))
             {
                 if (control is Button && control.Text == answer)
                 {
@@ -145,6 +145,18 @@ public sealed class Machine : IDisposable
             }
             unexpected.Add(form.Text + ": no " + answer);
             form.Close();
+        }
+    }
+
+    private static IEnumerable<Control> Controls(Control parent)
+    {
+        foreach (Control control in parent.Controls)
+        {
+            yield return control;
+            foreach (Control child in Controls(control))
+            {
+                yield return child;
+            }
         }
     }
 
