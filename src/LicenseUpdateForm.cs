@@ -27,6 +27,7 @@ public class LicenseUpdateForm : Form
     public static bool TamperDetected;
 
     private readonly RichTextBox log;
+    private readonly Font headingFont;
 
     public LicenseUpdateForm()
     {
@@ -37,6 +38,7 @@ public class LicenseUpdateForm : Form
         log.ReadOnly = true;
         log.WordWrap = false;
         log.Font = new Font(FontFamily.GenericMonospace, 9f);
+        headingFont = new Font(log.Font, FontStyle.Bold);
 
         ToolStripMenuItem actions = new ToolStripMenuItem("&Actions");
         actions.DropDownItems.Add("Enter license keys...", null, (sender, e) => InputValidator.UpdateLicenses(false, LicenseDatabase2.GetMigratedFile(), null));
@@ -131,7 +133,7 @@ public class LicenseUpdateForm : Form
                 log.SelectionColor = Color.Black;
                 break;
         }
-        log.SelectionFont = new Font(log.Font, message.IsHeading ? FontStyle.Bold : FontStyle.Regular);
+        log.SelectionFont = message.IsHeading ? headingFont : log.Font;
         log.AppendText(message.Text.TrimEnd('\n') + Environment.NewLine);
     }
 
