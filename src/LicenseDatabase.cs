@@ -288,6 +288,8 @@ public class LicenseDatabase
 					string line = licenseText + ":" + expiryText + "\n";
 					content += line;
 				}
+				// The closing "!N" line holds the checksum of the lines above, which LoadFile checks.
+				content += "!" + this.ComputeChecksum(content).ToString() + "\n";
 				LicenseDatabase2 file = new LicenseDatabase2(this.filePath);
 				file.a(content);
 				result = true;

@@ -84,8 +84,11 @@ public class JobTests
             LicenseDatabase2 database = new LicenseDatabase2(machine.Migrated);
             database.Parse(database.ReadLines());
             Assert.Equal(1234, database.LockNumber());
+            string saved = File.ReadAllText(machine.Migrated);
             log = machine.Run("Enter license keys...", "Select the License.txt", license);
             Assert.Contains("License already in database.", log);
+            Assert.DoesNotContain("Error: no value found", log);
+            Assert.Equal(saved, File.ReadAllText(machine.Migrated));
         }
     }
 

@@ -79,8 +79,13 @@ public class LicenseDataTests
             Assert.Contains("License NOT added to licence database: port mismatch", log);
 
             Assert.True(database.Save());
+            log.Clear();
             Assert.Equal(1, new LicenseDatabase(path).Load(false, false));
-            File.AppendAllText(path, "!12345\n");
+            Assert.Contains("Found 3 MUL licenses for <PSCAD X4 Professional>.", log);
+            Assert.DoesNotContain("      Error: no value found\n", log);
+            string[] lines = File.ReadAllLines(path);
+            lines[0] = (lines[0][0] == '0' ? "1" : "0") + lines[0].Substring(1);
+            File.WriteAllLines(path, lines);
             Assert.Equal(-2, new LicenseDatabase(path).Load(false, false));
             Assert.Contains(log, line => line.StartsWith("Database appears to be corrupted."));
         }
