@@ -76,17 +76,18 @@ public static partial class InputValidator
     /// <summary>
     /// Exceptions from reading or parsing are swallowed and reported as false.
     /// </summary>
-    private static bool ProbeDatabase( LicenseDatabase2 database, ref LicenseKind kind, ref int count_items )
+    private static bool ProbeDatabase( LicenseDatabase2 database, ref LicenseKind kind, ref int lock_number )
     {
         bool ret;
         string[] file_text;
+        int count_items;
 
         ret = false;
 
-        // Outputs are reset first so every false return leaves kind Unknown and count 0, unless
+        // Outputs are reset first so every false return leaves kind Unknown and lock 0, unless
         // parsing set them before a later check failed.
         kind = LicenseKind.Unknown;
-        count_items = 0;
+        lock_number = 0;
 
         try
         {
@@ -108,6 +109,7 @@ public static partial class InputValidator
 
                 database.Parse( file_text );
                 kind = database.GetKind();
+                lock_number = database.LockNumber();
                 count_items = database.GetCount();
 
                 // A database counts as usable only if it exists, is non-empty, has a valid format,
