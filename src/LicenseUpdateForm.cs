@@ -173,32 +173,37 @@ public class MessageDialog : Form
         StartPosition = FormStartPosition.CenterParent;
         MinimizeBox = false;
         MaximizeBox = false;
-        AutoSize = true;
-        AutoSizeMode = AutoSizeMode.GrowAndShrink;
         messageLabel.AutoSize = true;
-        messageLabel.Margin = new Padding(12);
         yesButton.DialogResult = DialogResult.Yes;
         noButton.DialogResult = DialogResult.No;
         cancelButton.DialogResult = DialogResult.Cancel;
         cancelButton.Text = "Cancel";
-        FlowLayoutPanel buttons = new FlowLayoutPanel();
-        buttons.AutoSize = true;
-        buttons.Dock = DockStyle.Bottom;
-        buttons.Controls.AddRange(new Control[] { yesButton, noButton, cancelButton });
-        foreach (Button button in buttons.Controls)
+        foreach (Button button in new Button[] { yesButton, noButton, cancelButton })
         {
             button.AutoSize = true;
         }
         Controls.Add(messageLabel);
-        Controls.Add(buttons);
+        Controls.AddRange(new Control[] { yesButton, noButton, cancelButton });
         CancelButton = cancelButton;
     }
 
+    /// <summary>
+    /// Puts the texts on the controls, then lays out the message with the row of buttons below it
+    /// and sizes the window to hold both.
+    /// </summary>
     public void ApplyTexts()
     {
         Text = Title;
         messageLabel.Text = Message;
         yesButton.Text = YesText;
         noButton.Text = NoText;
+        messageLabel.Location = new Point(12, 12);
+        int left = 12;
+        foreach (Button button in new Button[] { yesButton, noButton, cancelButton })
+        {
+            button.Location = new Point(left, messageLabel.Bottom + 12);
+            left = button.Right + 6;
+        }
+        ClientSize = new Size(Math.Max(messageLabel.Right, cancelButton.Right) + 12, cancelButton.Bottom + 12);
     }
 }

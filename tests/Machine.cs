@@ -148,7 +148,7 @@ public sealed class Machine : IDisposable
         }
     }
 
-    private static IEnumerable<Control> Controls(Control parent)
+    public static IEnumerable<Control> Controls(Control parent)
     {
         foreach (Control control in parent.Controls)
         {

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
+using System.Windows.Forms;
 using Xunit;
 
 /// <summary>
@@ -52,7 +55,7 @@ public class SynchronizeTests
             ExtendedLicenseRecord other = Keys.License(1234, LicenseKind.MUL);
             other.Status = 64;
             Keys.Database(machine.Migrated, Keys.License(1234, LicenseKind.MUL));
-            Keys.Database(machine.Legacy, other);
+            Keys.Database(machine.Legacy, Keys.License(1234, LicenseKind.MUL), other);
             string log = machine.Run("Synchronize license databases");
             Assert.Contains("Merging migrated and legacy license databases", log);
             LicenseDatabase2 merged = new LicenseDatabase2(machine.Migrated);
@@ -63,14 +66,44 @@ public class SynchronizeTests
     }
 
     [Fact]
-    public void IncompatibleDatabasesAskWhichToUse()
+    public void DatabasesForDifferentLocksAskWhichToUse()
     {
         using (Machine machine = new Machine())
         {
-            Keys.Database(machine.Migrated, Keys.License(1234, LicenseKind.MUL));
-            Keys.Database(machine.Legacy, Keys.License(5678, LicenseKind.SUL));
-            machine.Run("Synchronize license databases", "License Synchronization Conflicts", "Use Legacy licenses");
+            Keys.Database(machine.Migrated, Keys.License(6262, LicenseKind.MUL));
+            Keys.Database(machine.Legacy, Keys.License(5151, LicenseKind.MUL));
+            string log = machine.Run("Synchronize license databases", "License Synchronization Conflicts", "Use Legacy licenses");
+            Assert.Contains("MUL license(s) for lock 6262", log);
+            Assert.Contains("MUL license(s) for lock 5151", log);
             Assert.Equal(File.ReadAllText(machine.Legacy), File.ReadAllText(machine.Migrated));
+        }
+    }
+
+    [Fact]
+    public void TheConflictDialogShowsItsWholeMessageAboveItsButtons()
+    {
+        using (MessageDialog dialog = new MessageDialog { Title = "License Synchronization Conflicts", Message = string.Join("\n", new string[12]) + "Select which license database is to be used for ALL versions of PSCAD.", YesText = "Use Migrated licenses", NoText = "Use Legacy licenses" })
+        {
+            dialog.ApplyTexts();
+            dialog.Show();
+            Rectangle client = dialog.RectangleToScreen(dialog.ClientRectangle);
+            Rectangle message = Rectangle.Empty;
+            List<Rectangle> buttons = new List<Rectangle>();
+            foreach (Control control in Machine.Controls(dialog))
+            {
+                Rectangle bounds = control.RectangleToScreen(control.ClientRectangle);
+                Assert.True(client.Contains(bounds), control.Text);
+                if (control is Label)
+                {
+                    message = bounds;
+                }
+                else if (control is Button)
+                {
+                    buttons.Add(bounds);
+                }
+            }
+            Assert.Equal(3, buttons.Count);
+            Assert.All(buttons, button => Assert.True(button.Top >= message.Bottom));
         }
     }
 }
