@@ -161,6 +161,7 @@ public class MessageDialog : Form
     private readonly Button yesButton = new Button();
     private readonly Button noButton = new Button();
     private readonly Button cancelButton = new Button();
+    private readonly Button[] buttons;
 
     public string Title { get; set; }
     public string Message { get; set; }
@@ -178,12 +179,13 @@ public class MessageDialog : Form
         noButton.DialogResult = DialogResult.No;
         cancelButton.DialogResult = DialogResult.Cancel;
         cancelButton.Text = "Cancel";
-        foreach (Button button in new Button[] { yesButton, noButton, cancelButton })
+        buttons = new Button[] { yesButton, noButton, cancelButton };
+        foreach (Button button in buttons)
         {
             button.AutoSize = true;
         }
         Controls.Add(messageLabel);
-        Controls.AddRange(new Control[] { yesButton, noButton, cancelButton });
+        Controls.AddRange(buttons);
         CancelButton = cancelButton;
     }
 
@@ -199,7 +201,7 @@ public class MessageDialog : Form
         noButton.Text = NoText;
         messageLabel.Location = new Point(12, 12);
         int left = 12;
-        foreach (Button button in new Button[] { yesButton, noButton, cancelButton })
+        foreach (Button button in buttons)
         {
             button.Location = new Point(left, messageLabel.Bottom + 12);
             left = button.Right + 6;
