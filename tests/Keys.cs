@@ -29,29 +29,34 @@ public static class Keys
         return BufferConverter.b(LicenseCipher.a(LicenseCipher.a(license, true), 319048765u));
     }
 
-    public static string LicenseFile(string path, params ExtendedLicenseRecord[] licenses)
+    /// <summary>
+    /// Licenses are passed boxed: an array of the 60-byte ExtendedLicenseRecord puts the second
+    /// element's array references off their 8-byte alignment under 64-bit Mono, and its garbage
+    /// collector then crashes.
+    /// </summary>
+    public static string LicenseFile(string path, params object[] licenses)
     {
-        File.WriteAllLines(path, Array.ConvertAll(licenses, Key));
+        File.WriteAllLines(path, Array.ConvertAll(licenses, license => Key((ExtendedLicenseRecord)license)));
         return path;
     }
 
     /// <summary>
     /// A license database holding the licenses, written by LicenseDatabase.
     /// </summary>
-    public static string Database(string path, params ExtendedLicenseRecord[] licenses)
+    public static string Database(string path, params object[] licenses)
     {
         DatabaseOf(path, licenses);
         return path;
     }
 
-    public static LicenseDatabase DatabaseOf(string path, params ExtendedLicenseRecord[] licenses)
+    public static LicenseDatabase DatabaseOf(string path, params object[] licenses)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         LicenseDatabase database = new LicenseDatabase(path);
         database.Load(false, false);
-        foreach (ExtendedLicenseRecord license in licenses)
+        foreach (object license in licenses)
         {
-            Add(database, license);
+            Add(database, (ExtendedLicenseRecord)license);
         }
         database.Save();
         return database;
