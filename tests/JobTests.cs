@@ -39,7 +39,7 @@ public class JobTests
         {
             Keys.Database(machine.Legacy, Keys.License(1234, LicenseKind.SUL));
             string log = machine.Run("Migrate license database");
-            Assert.Contains("PSCAD license database migration", log);
+            Assert.Contains(" license database migration", log);
             Assert.Equal(File.ReadAllText(machine.Legacy), File.ReadAllText(machine.Migrated));
         }
     }

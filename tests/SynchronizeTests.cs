@@ -82,7 +82,7 @@ public class SynchronizeTests
     [Fact]
     public void TheConflictDialogShowsItsWholeMessageAboveItsButtons()
     {
-        using (MessageDialog dialog = new MessageDialog { Title = "License Synchronization Conflicts", Message = string.Join("\n", new string[12]) + "Select which license database is to be used for ALL versions of PSCAD.", YesText = "Use Migrated licenses", NoText = "Use Legacy licenses" })
+        using (MessageDialog dialog = new MessageDialog { Title = "License Synchronization Conflicts", Message = string.Join("\n", new string[12]) + "Select which license database is to be used for every installed version.", YesText = "Use Migrated licenses", NoText = "Use Legacy licenses" })
         {
             dialog.ApplyTexts();
             dialog.Show();
