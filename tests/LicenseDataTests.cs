@@ -81,7 +81,7 @@ public class LicenseDataTests
             Assert.True(database.Save());
             log.Clear();
             Assert.Equal(1, new LicenseDatabase(path).Load(false, false));
-            Assert.Contains("Found 3 MUL licenses for <" + ProductCatalog.ProductName(74) + ">.", log);
+            Assert.Contains("Found 3 MUL licenses for <" + ProductCatalog.ProductName(Keys.Product) + ">.", log);
             Assert.DoesNotContain("      Error: no value found\n", log);
             string[] lines = File.ReadAllLines(path);
             lines[0] = (lines[0][0] == '0' ? "1" : "0") + lines[0].Substring(1);
