@@ -201,7 +201,7 @@ public sealed class PointerStream : Stream
 
 			address = this.pointer.ToInt32 ();
 
-		this.pointer = Marshal.ReadIntPtr ((IntPtr)(address + v));
+		this.pointer = (IntPtr)(address + v);
 
 	}
 
@@ -328,8 +328,10 @@ public sealed class LimitedStream : Stream
 		if(position>=length)
 			return -1;
 
-		this.position++;
-		return this.stream.ReadByte();
+		int value = this.stream.ReadByte();
+		if(value != -1)
+			this.position++;
+		return value;
 	}
 
 

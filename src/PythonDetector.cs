@@ -71,8 +71,10 @@ public class PythonDetector : DetectorBase
             timeOut++;
           }
 
-          // Async reads are cancelled before the buffers are read below, so no further lines are
+          // An exited launcher is waited for until its queued output lines are delivered. Async
+          // reads are then cancelled before the buffers are read below, so no further lines are
           // appended while they are converted to strings.
+          if (mProcess.HasExited) { mProcess.WaitForExit(); }
           mProcess.CancelOutputRead();
           mProcess.CancelErrorRead();
 
@@ -90,6 +92,10 @@ public class PythonDetector : DetectorBase
         }
         catch (Exception)
         {
+        }
+        finally
+        {
+          if (mProcess != null) { mProcess.Dispose(); }
         }
 
         // Any failure to start or run the launcher is swallowed above, so this yields whatever was

@@ -299,6 +299,7 @@ public class VcRedistChecker : LogWriter
 							// A value that is not a string throws InvalidCastException; the empty
 							// catch below skips that probe.
 							string value = (string)registryKey.GetValue(probe.valuename());
+							registryKey.Close();
 							if (!string.IsNullOrEmpty(value))
 							{
 								SetDisplayName(value);
@@ -310,9 +311,10 @@ public class VcRedistChecker : LogWriter
 									// Markers are tried in a fixed order, and the first one
 									// present wins. For "Microsoft Visual C++ 2008 Redistributable
 									// - x86 9.0.30729.4148" the version becomes "9.0.30729.4148".
-									// Because "9." is tried first, it can match inside a later
-									// number, for example "14.29.30133" yields "9.30133".
-									int position = GetDisplayName().IndexOf("9.");
+									// "9." counts only at the start of the name or after a space;
+									// the added space keeps the index that of "9." in the name. So
+									// "14.29.30133" is not cut to "9.30133".
+									int position = (" " + GetDisplayName()).IndexOf(" 9.");
 									if (position < 0)
 									{
 										position = GetDisplayName().IndexOf("10.0.");
@@ -360,7 +362,7 @@ public class VcRedistChecker : LogWriter
 		}
 
 		// This runs after every probe, so a probe that throws still falls through to this check.
-		if (string.IsNullOrEmpty(GetVersion()))
+		if (!string.IsNullOrEmpty(GetVersion()))
 		{
 			SetInstalled(true);
 		}

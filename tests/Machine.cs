@@ -23,12 +23,17 @@ public sealed class Machine : IDisposable
     static Machine()
     {
         // Mono keeps HKLM in files under MONO_REGISTRY_PATH: a folder of this run's, seeded with
-        // the Visual C++ runtime that the lock library needs.
+        // the Visual C++ runtime that the lock library needs, and a 2015-2019 x64 one.
         Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "security-test-registry-" + Guid.NewGuid().ToString("N")));
         using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{VC-2015-2022-x86}"))
         {
             key.SetValue("DisplayName", "Microsoft Visual C++ 2015-2022 Redistributable (x86) - 14.38.33130");
             key.SetValue("DisplayVersion", "14.38.33130.0");
+        }
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{e46eca4f-393b-40df-9f49-076faf788d83}"))
+        {
+            key.SetValue("DisplayName", "Microsoft Visual C++ 2015-2019 Redistributable (x64) - 14.29.30133");
+            key.SetValue("DisplayVersion", "14.29.30133");
         }
         // In a test host the executable is the host's, so the program's folder is pointed at the
         // folder that holds Security.exe and sx32w.dll.
