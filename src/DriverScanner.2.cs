@@ -120,6 +120,7 @@ public static partial class DriverScanner
 				return arrayList;
 			}
 			registryKey2 = registryKey.OpenSubKey(uninstallKeyPath, false);
+			registryKey.Close();
 			if (registryKey2 == null)
 			{
 				return arrayList;
@@ -176,6 +177,7 @@ public static partial class DriverScanner
 				{
 					arrayList.Add(details);
 				}
+				registryKey3.Close();
 			}
 		}
 		catch

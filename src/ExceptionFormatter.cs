@@ -721,7 +721,7 @@ public static partial class ExceptionFormatter
                 // only when it is non-null.
                 if (exception.FusionLog != null)
                 {
-                    stringBuilder.AppendFormat("   Fusion: " + exception.FusionLog, new object[0]);
+                    stringBuilder.Append("   Fusion: " + exception.FusionLog);
                     stringBuilder.AppendLine();
                 }
                 if (exception.TargetSite != null)
@@ -764,7 +764,7 @@ public static partial class ExceptionFormatter
                 }
                 if (exception.FusionLog != null)
                 {
-                    stringBuilder.AppendFormat("   Fusion: " + exception.FusionLog, new object[0]);
+                    stringBuilder.Append("   Fusion: " + exception.FusionLog);
                     stringBuilder.AppendLine();
                 }
                 if (exception.TargetSite != null)

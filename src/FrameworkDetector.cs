@@ -315,6 +315,7 @@ internal class FrameworkDetector : LogWriter {
                         // For 3.0, install success is read from the Setup subkey but SP sits on
                         // the parent key. After this line registryKey points to the parent, so the
                         // Release and Version reads below also use the parent key.
+                        registryKey.Close();
                         registryKey = localMachine.OpenSubKey(servicePackKeyPath);
                     }
                     object servicePackValue = registryKey.GetValue(servicePackValueName);
@@ -491,6 +492,11 @@ internal class FrameworkDetector : LogWriter {
         }
         catch {
             return;
+        }
+        finally {
+            if (registryKey != null) {
+                registryKey.Close();
+            }
         }
     }
     /// <summary>

@@ -35,8 +35,8 @@ public class VersionDetector : LogWriter, DetectorBase
   {
     if (VersionDetector.DetectionEnabled)
       LogWriter.WriteLine("Detecting .NET versions...");
-    // Versions are rebuilt on every refresh, so the empty check in Close reflects only the latest
-    // scan.
+    // Versions and lines are rebuilt on every refresh, so Close reflects only the latest scan.
+    this.lines = new ArrayList();
     this.versions = new ArrayList();
     try
     {
@@ -95,6 +95,7 @@ public class VersionDetector : LogWriter, DetectorBase
                 string line = string.Format("{0}{1,-8}: {2}", (object) prefix, (object) name, (object) value);
                 this.lines.Add((object) line);
               }
+              hostKey.Close();
             }
           }
         }
