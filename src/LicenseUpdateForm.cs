@@ -41,18 +41,18 @@ public class LicenseUpdateForm : Form
         headingFont = new Font(log.Font, FontStyle.Bold);
 
         ToolStripMenuItem actions = new ToolStripMenuItem("&Actions");
-        actions.DropDownItems.Add("Enter license keys...", null, (sender, e) => InputValidator.UpdateLicenses(false, LicenseDatabase2.GetMigratedFile(), null));
-        actions.DropDownItems.Add("Upgrade license keys and lock...", null, (sender, e) => InputValidator.RunUpgrade(LicenseDatabase2.GetMigratedFile()));
-        actions.DropDownItems.Add("Import a license database file...", null, (sender, e) => InputValidator.ImportLicenseDatabase());
-        actions.DropDownItems.Add("Synchronize license databases", null, (sender, e) => InputValidator.SynchronizeDatabases());
-        actions.DropDownItems.Add("Migrate license database", null, (sender, e) => InputValidator.MigrateDatabase());
-        actions.DropDownItems.Add("Delete license databases...", null, (sender, e) => InputValidator.DeleteLicenseDatabases());
+        actions.DropDownItems.Add("Enter license keys...", null, (sender, e) => LicenseActions.UpdateLicenses(false, LicenseDatabase2.GetMigratedFile(), null));
+        actions.DropDownItems.Add("Upgrade license keys and lock...", null, (sender, e) => LicenseActions.RunUpgrade(LicenseDatabase2.GetMigratedFile()));
+        actions.DropDownItems.Add("Import a license database file...", null, (sender, e) => LicenseActions.ImportLicenseDatabase());
+        actions.DropDownItems.Add("Synchronize license databases", null, (sender, e) => LicenseActions.SynchronizeDatabases());
+        actions.DropDownItems.Add("Migrate license database", null, (sender, e) => LicenseActions.MigrateDatabase());
+        actions.DropDownItems.Add("Delete license databases...", null, (sender, e) => LicenseActions.DeleteLicenseDatabases());
         actions.DropDownItems.Add(new ToolStripSeparator());
-        actions.DropDownItems.Add("License Manager status", null, (sender, e) => InputValidator.QueryServiceStatus());
-        actions.DropDownItems.Add("Start License Manager", null, (sender, e) => InputValidator.StartService());
-        actions.DropDownItems.Add("Stop License Manager", null, (sender, e) => InputValidator.StopService());
+        actions.DropDownItems.Add("License Manager status", null, (sender, e) => LicenseActions.QueryServiceStatus());
+        actions.DropDownItems.Add("Start License Manager", null, (sender, e) => LicenseActions.StartService());
+        actions.DropDownItems.Add("Stop License Manager", null, (sender, e) => LicenseActions.StopService());
         actions.DropDownItems.Add(new ToolStripSeparator());
-        actions.DropDownItems.Add("Lock and driver information", null, (sender, e) => InputValidator.LogLockDriverInfo());
+        actions.DropDownItems.Add("Lock and driver information", null, (sender, e) => LicenseActions.LogLockDriverInfo());
         actions.DropDownItems.Add(new ToolStripSeparator());
         actions.DropDownItems.Add("Save Messages...", null, (sender, e) => SaveMessages());
         MenuStrip menu = new MenuStrip();
@@ -61,7 +61,7 @@ public class LicenseUpdateForm : Form
         Controls.Add(menu);
         MainMenuStrip = menu;
 
-        InputValidator.Changed += Write;
+        LicenseActions.Changed += Write;
         ConflictChecker.MessageLogged += Write;
         LicenseDatabase.AddLogHandler(Write);
         DriverScanner.AddScanHandler(Write);
@@ -97,7 +97,7 @@ public class LicenseUpdateForm : Form
 
     protected override void OnFormClosed(FormClosedEventArgs e)
     {
-        InputValidator.Changed -= Write;
+        LicenseActions.Changed -= Write;
         ConflictChecker.MessageLogged -= Write;
         LicenseDatabase.RemoveLogHandler(Write);
         DriverScanner.RemoveScanHandler(Write);

@@ -27,8 +27,8 @@ public class LicenseDataTests
             Assert.Equal(LicenseKind.Unknown, rejected.GetState());
             Assert.Equal(0, rejected.Expiry);
         }
-        Assert.True(InputValidator.IsValid(Keys.Key(license)));
-        Assert.False(InputValidator.IsValid("0123456789ABCDEF"));
+        Assert.True(LicenseActions.IsValid(Keys.Key(license)));
+        Assert.False(LicenseActions.IsValid("0123456789ABCDEF"));
     }
 
     [Fact]

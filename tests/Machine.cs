@@ -37,7 +37,7 @@ public sealed class Machine : IDisposable
         }
         // In a test host the executable is the host's, so the program's folder is pointed at the
         // folder that holds Security.exe and sx32w.dll.
-        typeof(InputValidator).GetField("appDirectory", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, AppDomain.CurrentDomain.BaseDirectory);
+        typeof(LicenseActions).GetField("appDirectory", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, AppDomain.CurrentDomain.BaseDirectory);
         string stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
         Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
     }

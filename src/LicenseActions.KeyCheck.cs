@@ -1,4 +1,4 @@
-public static partial class InputValidator
+public static partial class LicenseActions
 {
 	/// <summary>
 	/// Checks the value alone, without a licence file to compare against.

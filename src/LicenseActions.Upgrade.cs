@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
 
-public static partial class InputValidator
+public static partial class LicenseActions
 {
     public static bool RunUpgrade(string databasePath)
     {

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-public static partial class InputValidator
+public static partial class LicenseActions
 {
     private static bool InstallLicenses( String databasePath, LicenseFile licenseFile, Int32 lockNumber, Int32 hvdcLockNumber, Int32 deviceLockNumber, Int32 deviceLockId, Int32 shipDateCode )
     {

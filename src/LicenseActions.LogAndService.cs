@@ -1,4 +1,4 @@
-public static partial class InputValidator
+public static partial class LicenseActions
 {
     #region "Methods"
 

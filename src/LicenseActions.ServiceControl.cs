@@ -4,7 +4,7 @@ using System.ServiceProcess;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
-public static partial class InputValidator
+public static partial class LicenseActions
 {
     /// <summary>
     /// Checks, starts and stops the License Manager service through the service control command

@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 
-public static partial class InputValidator
+public static partial class LicenseActions
 {
     /// <summary>
     /// Runs the whole pre-install check and, only when the database, License.txt and USB lock

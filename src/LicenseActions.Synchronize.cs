@@ -4,7 +4,7 @@ using System.IO;
 using System.Windows.Forms;
 using static ConflictChecker;
 
-public static partial class InputValidator
+public static partial class LicenseActions
 {
     /// <summary>
     /// Decides which database wins and copies it over the other. Returns true when nothing needs

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using static ConflictChecker;
 
-public static partial class InputValidator
+public static partial class LicenseActions
 {
     private static string lastImportDirectory;
     private static string defaultImportDirectory;

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using System.Security.AccessControl;
 using System.Security.Principal;
 
-public static partial class InputValidator
+public static partial class LicenseActions
 {
     #region Private
 
@@ -225,7 +225,7 @@ public static partial class InputValidator
     /// appDirectory is set from the running executable's folder; the name and salt are passed to
     /// DatabaseSync.StopService.
     /// </summary>
-    static InputValidator()
+    static LicenseActions()
     {
         lastImportDirectory = null;
         defaultImportDirectory = null;
