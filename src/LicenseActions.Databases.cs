@@ -222,8 +222,8 @@ public static partial class LicenseActions
 
     #region Member Data - Constants
     /// <summary>
-    /// appDirectory is set from the running executable's folder; the name and salt are passed to
-    /// DatabaseSync.StopService.
+    /// appDirectory is set from the running executable's folder; the service name and display name
+    /// are passed to ServiceControl.
     /// </summary>
     static LicenseActions()
     {
@@ -231,8 +231,8 @@ public static partial class LicenseActions
         defaultImportDirectory = null;
         appDirectory = null;
         IsElevated = true;
-        MachineName = "lmgrd-hvdc";
-        ProtectionSalt = "HVDC License Manager";
+        ServiceName = "lmgrd-hvdc";
+        ServiceDisplayName = "HVDC License Manager";
         appDirectory = Path.GetDirectoryName( Application.ExecutablePath );
     }
     #endregion
@@ -251,7 +251,7 @@ public static partial class LicenseActions
             WriteSeparator();
             WriteMessage( "Ensuring that the License Manager is stopped", true );
             // The service is stopped before the files are checked or deleted.
-            DatabaseSync.b( MachineName, ProtectionSalt, false );
+            ServiceControl.Stop( ServiceName, ServiceDisplayName, false );
 
             file_in_legacy = LicenseDatabase2.GetLegacyFile();
             file_out_migrated = LicenseDatabase2.GetMigratedFile();
@@ -464,29 +464,29 @@ public static partial class LicenseActions
         {
             ChangeHandler current, previous, combined;
 
-            current = DriverState;
+            current = ChangeHandlers;
             do
             {
                 previous = current;
                 combined = (ChangeHandler)Delegate.Combine( previous, value );
                 // Delegates are immutable, so each change builds a new chain and publishes it only
-                // if DriverState still holds the value read; otherwise another thread got in first
+                // if ChangeHandlers still holds the value read; otherwise another thread got in first
                 // and the loop retries with the newer chain.
-                current = Interlocked.CompareExchange( ref DriverState, combined, previous );
+                current = Interlocked.CompareExchange( ref ChangeHandlers, combined, previous );
             } while ( current != previous );
         }
         remove
         {
             ChangeHandler current, previous, reduced;
 
-            current = DriverState;
+            current = ChangeHandlers;
             do
             {
                 previous = current;
                 reduced = (ChangeHandler)Delegate.Remove( previous, value );
                 // Same compare-and-retry as add; removing a handler that is not present leaves the
                 // chain unchanged.
-                current = Interlocked.CompareExchange( ref DriverState, reduced, previous );
+                current = Interlocked.CompareExchange( ref ChangeHandlers, reduced, previous );
             } while ( current != previous );
         }
     }

@@ -92,7 +92,7 @@ public static partial class LicenseActions
         l_now = TimeFormatter.CurrentUnixTime();
         l_verified = false;
         Int32 l_lic_num = 0;
-        EmitActionC();
+        BeginLicenseBatch();
 
         l_lines = l_all;
 
@@ -276,7 +276,7 @@ public static partial class LicenseActions
                 WriteInfo( "       Expiry date        : " + TimeFormatter.FormatAscTime( l_end_code ) );
         }
 
-        EmitActionD();
+        EndLicenseBatch();
 
         if ( l_lic_num > 1 )
         {
@@ -303,7 +303,7 @@ public static partial class LicenseActions
             WriteSeparator();
             // Synchronisation runs only after a successful save, so it always sees the updated
             // file.
-            DatabaseSync.d( MachineName, ProtectionSalt, false );
+            ServiceControl.Restart( ServiceName, ServiceDisplayName, false );
         }
 
         return l_Processed;

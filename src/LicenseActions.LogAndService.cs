@@ -11,7 +11,7 @@ public static partial class LicenseActions
         {
             // Copying the event to a local first means a listener unsubscribing between the null
             // check and the call cannot cause a null invocation.
-            ChangeHandler handler = DriverState;
+            ChangeHandler handler = ChangeHandlers;
             if (handler != null && message != null)
             {
                 // The sender is always null because these methods are static.
@@ -23,12 +23,12 @@ public static partial class LicenseActions
         }
     }
 
-    private static void EmitActionC()
+    private static void BeginLicenseBatch()
     {
         Send(new LogMessage(ServiceAction.c));
     }
 
-    private static void EmitActionD()
+    private static void EndLicenseBatch()
     {
         Send(new LogMessage(ServiceAction.d));
     }
@@ -76,9 +76,7 @@ public static partial class LicenseActions
         WriteMessage("Get License Manager service status", true);
         WriteSeparator();
 
-        // The flag is always true here, so every call performs the real action.
-        bool ChangeForReal = true;
-        DatabaseSync.a(MachineName, ProtectionSalt, ChangeForReal);
+        ServiceControl.Query(ServiceName, ServiceDisplayName, true);
         WriteSeparator();
     }
 
@@ -89,8 +87,7 @@ public static partial class LicenseActions
         WriteMessage("Start the License Manager service", true);
         WriteSeparator();
 
-        bool ChangeForReal = true;
-        DatabaseSync.c(MachineName, ProtectionSalt, ChangeForReal);
+        ServiceControl.Start(ServiceName, ServiceDisplayName, true);
         WriteSeparator();
     }
 
@@ -102,8 +99,7 @@ public static partial class LicenseActions
         WriteSeparator();
         WriteMessage("Stop the License Manager service", true);
 
-        bool ChangeForReal = true;
-        DatabaseSync.b(MachineName, ProtectionSalt, ChangeForReal);
+        ServiceControl.Stop(ServiceName, ServiceDisplayName, true);
         WriteSeparator();
     }
 

@@ -10,19 +10,19 @@ public static partial class LicenseActions
     /// Checks, starts and stops the License Manager service through the service control command
     /// sc. Each outcome goes to the log; the bool says whether it is also shown in a message box.
     /// </summary>
-    private static class DatabaseSync
+    private static class ServiceControl
     {
-        public static void a(string name, string displayName, bool show)
+        public static void Query(string name, string displayName, bool show)
         {
             Control("query", name, displayName, show);
         }
 
-        public static void b(string name, string displayName, bool show)
+        public static void Stop(string name, string displayName, bool show)
         {
             Control("stop", name, displayName, show);
         }
 
-        public static void c(string name, string displayName, bool show)
+        public static void Start(string name, string displayName, bool show)
         {
             Control("start", name, displayName, show);
         }
@@ -30,7 +30,7 @@ public static partial class LicenseActions
         /// <summary>
         /// After new licenses are saved: a running service is restarted so that it reads them.
         /// </summary>
-        public static void d(string name, string displayName, bool show)
+        public static void Restart(string name, string displayName, bool show)
         {
             if (Control("query", name, displayName, show) == ServiceControllerStatus.Running)
             {
@@ -56,7 +56,7 @@ public static partial class LicenseActions
             try
             {
                 int error;
-                status = Query(verb, name, out error);
+                status = RunServiceCommand(verb, name, out error);
                 if (status != null)
                 {
                     text = service + " status: " + status.Value.ToStatusText();
@@ -91,7 +91,7 @@ public static partial class LicenseActions
         /// <summary>
         /// The state that sc reports, or null with sc's failure code in error.
         /// </summary>
-        private static ServiceControllerStatus? Query(string verb, string name, out int error)
+        private static ServiceControllerStatus? RunServiceCommand(string verb, string name, out int error)
         {
             ProcessStartInfo info = new ProcessStartInfo("sc", verb + " " + name);
             info.UseShellExecute = false;

@@ -12,9 +12,9 @@ public static partial class LicenseActions
     private static string appDirectory;
 
     private static readonly Boolean IsElevated;
-    private static readonly string MachineName;
-    private static readonly string ProtectionSalt;
-    private static ChangeHandler DriverState;
+    private static readonly string ServiceName;
+    private static readonly string ServiceDisplayName;
+    private static ChangeHandler ChangeHandlers;
     [NonSerialized]
     internal static string StatusText;
 
