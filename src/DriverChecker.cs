@@ -9,9 +9,9 @@ public class DriverChecker
     private Version _Version;
     private string _DriverName;
     private Version _DriverVersion;
-    private bool _LockPresent;
-    private string _DriverPath;
-    private bool _IsInstalled;
+    private bool _DriverRunning;
+    private string _DriverState;
+    private bool _LockDetected;
     private ArrayList _Devices;
     [NonSerialized]
     internal string notes;
@@ -45,7 +45,7 @@ public class DriverChecker
         private set { _DriverVersion = value; }
     }
 
-    public string DriverStatusText
+    public string DriverVersionText
     {
         get
         {
@@ -58,22 +58,22 @@ public class DriverChecker
         }
     }
 
-    public bool LockPresent
+    public bool DriverRunning
     {
-        get { return _LockPresent; }
-        private set { _LockPresent = value; }
+        get { return _DriverRunning; }
+        private set { _DriverRunning = value; }
     }
 
-    public string DriverPath
+    public string DriverState
     {
-        get { return _DriverPath; }
-        private set { _DriverPath = value; }
+        get { return _DriverState; }
+        private set { _DriverState = value; }
     }
 
-    public bool IsInstalled
+    public bool LockDetected
     {
-        get { return _IsInstalled; }
-        private set { _IsInstalled = value; }
+        get { return _LockDetected; }
+        private set { _LockDetected = value; }
     }
 
     public ArrayList Devices
@@ -91,16 +91,16 @@ public class DriverChecker
         Version = null;
         DriverName = null;
         DriverVersion = null;
-        LockPresent = false;
-        DriverPath = null;
-        IsInstalled = false;
+        DriverRunning = false;
+        DriverState = null;
+        LockDetected = false;
         Devices = new ArrayList();
     }
 
     public void Scan()
     {
         DriverLock lockDevice = null;
-        int errorLevel = 0;
+        int stage = 0;
 
         // The scanner settings are changed before any query runs; every later step depends on this
         // configuration.
@@ -131,17 +131,17 @@ public class DriverChecker
 
         try
         {
-            LicenseEntry check = DriverScanner.FindProcessEntry("sntusb64");
-            if (check != null)
+            DriverEntry driver = DriverScanner.FindSystemDriver("sntusb64");
+            if (driver != null)
             {
                 // Started is compared case-insensitively, so "true" and "TRUE" count as present;
                 // any other text, including null, leaves the lock absent.
-                if (string.Compare(check.Started, "True", true) == 0)
-                    LockPresent = true;
+                if (string.Compare(driver.Started, "True", true) == 0)
+                    DriverRunning = true;
                 else
-                    LockPresent = false;
+                    DriverRunning = false;
 
-                DriverPath = check.Location;
+                DriverState = driver.State;
             }
         }
         catch
@@ -150,36 +150,36 @@ public class DriverChecker
 
         try
         {
-            Devices = DriverScanner.CollectDriverNames();
+            Devices = DriverScanner.CollectDongleDrivers();
         }
         catch
         {
         }
 
         lockDevice = null;
-        errorLevel = 0;
+        stage = 0;
 
         try
         {
             lockDevice = new DriverLock();
-            if (lockDevice.Initialize(out errorLevel) == 0)
+            if (lockDevice.Initialize(out stage) == 0)
             {
-                // Mode is cast to int because System.Version takes int parts; the version is only
-                // set when Initialize returns 0, so on failure DriverVersion stays null.
-                DriverVersion = new System.Version((int)lockDevice.Mode(), lockDevice.Level(), lockDevice.Channel());
+                // The version is only set when Initialize returns 0, so on failure DriverVersion
+                // stays null.
+                DriverVersion = new System.Version(lockDevice.DriverMajor(), lockDevice.DriverMinor(), lockDevice.DriverBuild());
             }
-            // IsInstalled is set even when Initialize fails, as long as no exception is thrown.
-            IsInstalled = lockDevice.IsReady;
+            // LockDetected is set even when Initialize fails, as long as no exception is thrown.
+            LockDetected = lockDevice.IsReady;
         }
         catch
         {
             try
             {
-                // An error level of 9 or more after an exception still lets Mode, Level and
-                // Channel be read, so a version can be shown even when initialization threw.
-                if (errorLevel >= 9 && lockDevice != null)
+                // A stage of 9 or more after an exception still lets the driver version parts be
+                // read, so a version can be shown even when initialization threw.
+                if (stage >= 9 && lockDevice != null)
                 {
-                    DriverVersion = new System.Version((int)lockDevice.Mode(), lockDevice.Level(), lockDevice.Channel());
+                    DriverVersion = new System.Version(lockDevice.DriverMajor(), lockDevice.DriverMinor(), lockDevice.DriverBuild());
                 }
             }
             catch
@@ -255,13 +255,13 @@ public class DriverFileInfo
 
             try
             {
-                System.Version Lic7VerInfo = null;
+                System.Version fileVersion = null;
                 version = FileVersionInfo.GetVersionInfo(FilePath);
                 if (version != null)
                 {
-                    Lic7VerInfo = new System.Version(version.FileMajorPart, version.FileMinorPart, version.FileBuildPart, version.FilePrivatePart);
-                    if (Lic7VerInfo != null)
-                        Version = Lic7VerInfo.ToString();
+                    fileVersion = new System.Version(version.FileMajorPart, version.FileMinorPart, version.FileBuildPart, version.FilePrivatePart);
+                    if (fileVersion != null)
+                        Version = fileVersion.ToString();
                 }
             }
             catch

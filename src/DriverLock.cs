@@ -57,27 +57,27 @@ public class DriverLock
         return result;
     }
 
-    public int Mode()
+    public int DriverMajor()
     {
         return major;
     }
 
-    public int Level()
+    public int DriverMinor()
     {
         return minor;
     }
 
-    public int Channel()
+    public int DriverBuild()
     {
         return build;
     }
 
-    public VersionState CheckVersionStatus()
+    public VersionState CheckMinimumVersion()
     {
         return new Version(major, minor, build) < MinimumVersion ? VersionState.Outdated : VersionState.Valid;
     }
 
-    public VersionState GetVersionLevel()
+    public VersionState CheckCurrentVersion()
     {
         return new Version(major, minor, build) < CurrentVersion ? VersionState.Compatible : VersionState.Valid;
     }
@@ -102,34 +102,34 @@ public class DriverLock
     /// <summary>
     /// True when licensing under terminal services is supported.
     /// </summary>
-    public static bool IsLocked()
+    public static bool SupportsTerminalServices()
     {
         int supported;
         return SxTerminalServices(out supported) == 0u && supported != 0;
     }
 
-    public uint ReadStatus()
+    public uint ReadCustomerId()
     {
         uint value;
         Check(SxReadCustomerId(out value));
         return value;
     }
 
-    public uint ReadDeviceId()
+    public uint ReadLockNumber()
     {
         uint value;
         Check(SxReadLockNumber(out value));
         return value;
     }
 
-    public uint ReadSecondaryId()
+    public uint ReadShipDate()
     {
         uint value;
         Check(SxReadShipDate(out value));
         return value;
     }
 
-    public void WriteDeviceId(int lockNumber)
+    public void WriteLockNumber(int lockNumber)
     {
         Check(SxWriteLockNumber((uint)lockNumber));
     }
@@ -171,7 +171,7 @@ public static class Elevation
 /// <summary>
 /// One system or PnP driver as read from WMI.
 /// </summary>
-public class LicenseEntry
+public class DriverEntry
 {
     private string description;
     private string displayName;
@@ -180,9 +180,9 @@ public class LicenseEntry
     private string pathName;
 
     public string Started { get; private set; }
-    public string Location { get; private set; }
+    public string State { get; private set; }
 
-    public LicenseEntry(string description, string displayName, string name, string version, string pathName, string started, string startMode, string startName, string state, string status)
+    public DriverEntry(string description, string displayName, string name, string version, string pathName, string started, string startMode, string startName, string state, string status)
     {
         this.description = description;
         this.displayName = displayName;
@@ -190,13 +190,13 @@ public class LicenseEntry
         this.version = version;
         this.pathName = pathName;
         Started = started;
-        Location = state;
+        State = state;
     }
 
     /// <summary>
     /// The driver's own name, such as "sntusb64".
     /// </summary>
-    public string DisplayName()
+    public string Name()
     {
         return name;
     }
@@ -209,17 +209,17 @@ public class LicenseEntry
         return displayName;
     }
 
-    public string Detail()
+    public string Version()
     {
         return version;
     }
 
-    public string c()
+    public string PathName()
     {
         return pathName;
     }
 
-    public string g()
+    public string Description()
     {
         return description;
     }

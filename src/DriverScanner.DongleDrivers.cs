@@ -57,19 +57,19 @@ public static partial class DriverScanner
         return result;
     }
 
-    public static LicenseEntry FindProcessEntry(string name)
+    public static DriverEntry FindSystemDriver(string name)
     {
         if (GetSystemDrivers() == null || GetSystemDrivers().Count <= 0)
         {
             return null;
         }
-        foreach (LicenseEntry entry in GetSystemDrivers())
+        foreach (DriverEntry entry in GetSystemDrivers())
         {
             if (entry == null)
             {
                 continue;
             }
-            if (string.Compare(name, entry.DisplayName(), true) == 0)
+            if (string.Compare(name, entry.Name(), true) == 0)
             {
                 return entry;
             }
@@ -77,7 +77,7 @@ public static partial class DriverScanner
         return null;
     }
 
-    public static ArrayList CollectDriverNames()
+    public static ArrayList CollectDongleDrivers()
     {
         // Keys are lower-cased file names or PnP display names. Sorting by key both orders the
         // output and drops duplicates, and the first entry found for a name wins.
@@ -87,9 +87,9 @@ public static partial class DriverScanner
         {
             ScanSystemDrivers();
         }
-        foreach (LicenseEntry entry in GetSystemDrivers())
+        foreach (DriverEntry entry in GetSystemDrivers())
         {
-            string name = entry.DisplayName();
+            string name = entry.Name();
             if (name != null)
             {
                 name = name.ToLower();
@@ -105,7 +105,7 @@ public static partial class DriverScanner
                     continue;
                 }
             }
-            name = entry.c();
+            name = entry.PathName();
             if (name == null)
             {
                 continue;
@@ -126,9 +126,9 @@ public static partial class DriverScanner
         {
             ScanPnpDrivers();
         }
-        foreach (LicenseEntry entry in GetPnpDrivers())
+        foreach (DriverEntry entry in GetPnpDrivers())
         {
-            string name = entry.g();
+            string name = entry.Description();
             if (string.IsNullOrEmpty(name))
             {
                 name = entry.DeviceName();
@@ -144,11 +144,11 @@ public static partial class DriverScanner
             {
                 continue;
             }
-            // Appends the value from d() when the name doesn't already contain it, so devices with
+            // Appends the driver version when the name doesn't already contain it, so devices with
             // the same name get distinct keys instead of being dropped as duplicates.
-            if (!string.IsNullOrEmpty(entry.Detail()) && !name.Contains(entry.Detail()))
+            if (!string.IsNullOrEmpty(entry.Version()) && !name.Contains(entry.Version()))
             {
-                name = string.Format("{0} {1}", name, entry.Detail());
+                name = string.Format("{0} {1}", name, entry.Version());
             }
             if (!sorted.Contains(name))
             {

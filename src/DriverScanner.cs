@@ -119,7 +119,7 @@ public static partial class DriverScanner
 				{
 				}
 
-				LicenseEntry entry = new LicenseEntry(driverDescription, displayName, name, version, pathName, started, startMode, startName, state, status);
+				DriverEntry entry = new DriverEntry(driverDescription, displayName, name, version, pathName, started, startMode, startName, state, status);
 				GetSystemDrivers().Add(entry);
 			}
 		}
@@ -194,7 +194,7 @@ public static partial class DriverScanner
 					{
 					}
 
-					LicenseEntry entry = new LicenseEntry(driverDescription, deviceName, name, driverVersion, pathName, started, startMode, startName, state, status);
+					DriverEntry entry = new DriverEntry(driverDescription, deviceName, name, driverVersion, pathName, started, startMode, startName, state, status);
 					GetPnpDrivers().Add(entry);
 				}
 				catch

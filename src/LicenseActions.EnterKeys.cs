@@ -101,8 +101,8 @@ public static partial class LicenseActions
         }
 
         int lockNumber = -1;
-        int lockStatus = -1;
-        int secondaryLockId = -1;
+        int lockCustomerId = -1;
+        int lockShipDate = -1;
         int databaseLockNumber = -1;
         int licenseFileLockNumber = -1;
         LicenseKind databaseKind = LicenseKind.Unknown;
@@ -323,11 +323,11 @@ public static partial class LicenseActions
             }
 
             StringBuilder versionText = new StringBuilder();
-            // A Mode of 0 means no driver version was found; the same test later decides whether
+            // A driver major version of 0 means no driver version was found; the same test later decides whether
             // version checks run.
-            if (driverLock.Mode() != 0)
+            if (driverLock.DriverMajor() != 0)
             {
-                versionText.AppendFormat("Sentinel USB driver version: {0}.{1}.{2}", driverLock.Mode(), driverLock.Level(), driverLock.Channel());
+                versionText.AppendFormat("Sentinel USB driver version: {0}.{1}.{2}", driverLock.DriverMajor(), driverLock.DriverMinor(), driverLock.DriverBuild());
             }
             else
             {
@@ -335,7 +335,7 @@ public static partial class LicenseActions
             }
             WriteInfo(versionText.ToString());
 
-            if (DriverLock.IsLocked())
+            if (DriverLock.SupportsTerminalServices())
             {
                 WriteInfo("Licensing under terminal services is supported");
             }
@@ -344,10 +344,10 @@ public static partial class LicenseActions
                 WriteWarning("Licensing under terminal services is not supported");
             }
 
-            // lockStatus is read separately, so a failure here still lets the device id be tried.
+            // lockCustomerId is read separately, so a failure here still lets the lock number be tried.
             try
             {
-                lockStatus = (int)driverLock.ReadStatus();
+                lockCustomerId = (int)driverLock.ReadCustomerId();
             }
             catch (Exception ex)
             {
@@ -357,8 +357,8 @@ public static partial class LicenseActions
 
             try
             {
-                secondaryLockId = (int)driverLock.ReadSecondaryId();
-                lockNumber = (int)driverLock.ReadDeviceId();
+                lockShipDate = (int)driverLock.ReadShipDate();
+                lockNumber = (int)driverLock.ReadLockNumber();
             }
             catch (BadImageFormatException ex)
             {
@@ -462,43 +462,43 @@ public static partial class LicenseActions
         WriteSeparator();
         WriteInfo("   Sentinel Driver");
         WriteInfo(string.Format("{0}Installer version: {1}", "      ", driverChecker.DescribeDriver));
-        WriteInfo(string.Format("{0}Driver version:    {1}", "      ", driverChecker.DriverStatusText));
-        WriteInfo(string.Format("{0}Driver running:    {1}", "      ", driverChecker.LockPresent));
-        WriteInfo(string.Format("{0}Driver state:      {1}", "      ", driverChecker.DriverPath));
+        WriteInfo(string.Format("{0}Driver version:    {1}", "      ", driverChecker.DriverVersionText));
+        WriteInfo(string.Format("{0}Driver running:    {1}", "      ", driverChecker.DriverRunning));
+        WriteInfo(string.Format("{0}Driver state:      {1}", "      ", driverChecker.DriverState));
         WriteInfo(string.Format("{0}Drivers detected:", "      "));
         if (driverChecker.Devices != null && driverChecker.Devices.Count > 0)
         {
-            foreach (LicenseEntry device in driverChecker.Devices)
+            foreach (DriverEntry device in driverChecker.Devices)
             {
-                string deviceName = device.DisplayName();
+                string deviceName = device.Name();
                 if (string.IsNullOrEmpty(deviceName))
                 {
                     deviceName = device.DeviceName();
                 }
                 if (!string.IsNullOrEmpty(deviceName)
-                    && !string.IsNullOrEmpty(device.Detail())
-                    && !deviceName.Contains(device.Detail()))
+                    && !string.IsNullOrEmpty(device.Version())
+                    && !deviceName.Contains(device.Version()))
                 {
-                    deviceName = string.Format("{0} {1}", deviceName, device.Detail());
+                    deviceName = string.Format("{0} {1}", deviceName, device.Version());
                 }
                 WriteInfo(string.Format("{0}{1}", "            ", deviceName));
             }
         }
-        WriteInfo(string.Format("{0}Detected lock:     {1}", "      ", driverChecker.IsInstalled));
+        WriteInfo(string.Format("{0}Detected lock:     {1}", "      ", driverChecker.LockDetected));
         WriteSeparator();
 
-        // Skipped when the driver could not be created or reported a Mode of 0, so driverLock is
+        // Skipped when the driver could not be created or reported a major version of 0, so driverLock is
         // never dereferenced while null.
-        if (driverLock != null && driverLock.Mode() > 0)
+        if (driverLock != null && driverLock.DriverMajor() > 0)
         {
             // An Outdated driver blocks the install.
-            if (driverLock.CheckVersionStatus() == DriverLock.VersionState.Outdated)
+            if (driverLock.CheckMinimumVersion() == DriverLock.VersionState.Outdated)
             {
                 WriteDetail(null, "      This driver version is outdated and is no longer supported.");
                 WriteError("      You must upgrade your Sentinel USB drivers before continuing...");
                 return false;
             }
-            if (driverLock.GetVersionLevel() == DriverLock.VersionState.Compatible)
+            if (driverLock.CheckCurrentVersion() == DriverLock.VersionState.Compatible)
             {
                 WriteError("      You may need to upgrade your Sentinel USB drivers...");
             }
@@ -661,6 +661,6 @@ public static partial class LicenseActions
 
         // Reached only when compatible is true, so licenseFile here is non-null and has a valid
         // lock number.
-        return InstallLicenses(databasePath, licenseFile, expectedLockNumber, databaseLockNumber, lockNumber, lockStatus, secondaryLockId);
+        return InstallLicenses(databasePath, licenseFile, expectedLockNumber, databaseLockNumber, lockNumber, lockCustomerId, lockShipDate);
     }
 }

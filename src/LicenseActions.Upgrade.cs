@@ -410,11 +410,11 @@ public static partial class LicenseActions
             }
 
             StringBuilder versionText = new StringBuilder();
-            // A mode of zero means the driver version could not be read, so the version is shown
-            // as unknown.
-            if (driverLock.Mode() != 0)
+            // A major version of zero means the driver version could not be read, so the version is
+            // shown as unknown.
+            if (driverLock.DriverMajor() != 0)
             {
-                versionText.AppendFormat("Sentinel USB driver version: {0}.{1}.{2}", driverLock.Mode(), driverLock.Level(), driverLock.Channel());
+                versionText.AppendFormat("Sentinel USB driver version: {0}.{1}.{2}", driverLock.DriverMajor(), driverLock.DriverMinor(), driverLock.DriverBuild());
             }
             else
             {
@@ -422,7 +422,7 @@ public static partial class LicenseActions
             }
             WriteInfo(versionText.ToString());
 
-            if (DriverLock.IsLocked())
+            if (DriverLock.SupportsTerminalServices())
             {
                 WriteInfo("Licensing under terminal services is supported");
             }
@@ -435,7 +435,7 @@ public static partial class LicenseActions
             // lock" apart from "lock unreadable". Both stop the upgrade.
             try
             {
-                lockCustomerId = (int)driverLock.ReadStatus();
+                lockCustomerId = (int)driverLock.ReadCustomerId();
             }
             catch (Exception ex)
             {
@@ -447,7 +447,7 @@ public static partial class LicenseActions
 
             try
             {
-                lockNumber = (int)driverLock.ReadDeviceId();
+                lockNumber = (int)driverLock.ReadLockNumber();
             }
             catch (Exception ex)
             {
@@ -570,15 +570,15 @@ public static partial class LicenseActions
         WriteSeparator();
         WriteInfo("   Sentinel Driver");
         WriteInfo(string.Format("{0}Installer version: {1}", "      ", driverChecker.DescribeDriver));
-        WriteInfo(string.Format("{0}Driver version:    {1}", "      ", driverChecker.DriverStatusText));
-        WriteInfo(string.Format("{0}Driver running:    {1}", "      ", driverChecker.LockPresent));
-        WriteInfo(string.Format("{0}Driver state:      {1}", "      ", driverChecker.DriverPath));
+        WriteInfo(string.Format("{0}Driver version:    {1}", "      ", driverChecker.DriverVersionText));
+        WriteInfo(string.Format("{0}Driver running:    {1}", "      ", driverChecker.DriverRunning));
+        WriteInfo(string.Format("{0}Driver state:      {1}", "      ", driverChecker.DriverState));
         WriteInfo(string.Format("{0}Drivers detected:", "      "));
         if (driverChecker.Devices != null && driverChecker.Devices.Count > 0)
         {
-            foreach (LicenseEntry device in driverChecker.Devices)
+            foreach (DriverEntry device in driverChecker.Devices)
             {
-                string deviceText = device.DisplayName();
+                string deviceText = device.Name();
                 if (string.IsNullOrEmpty(deviceText))
                 {
                     deviceText = device.DeviceName();
@@ -586,19 +586,19 @@ public static partial class LicenseActions
                 // The detail text is appended only when it adds something, so names that already
                 // include it are not repeated.
                 if (!string.IsNullOrEmpty(deviceText) &&
-                    !string.IsNullOrEmpty(device.Detail()) &&
-                    !deviceText.Contains(device.Detail()))
+                    !string.IsNullOrEmpty(device.Version()) &&
+                    !deviceText.Contains(device.Version()))
                 {
-                    deviceText = string.Format("{0} {1}", deviceText, device.Detail());
+                    deviceText = string.Format("{0} {1}", deviceText, device.Version());
                 }
                 WriteInfo(string.Format("{0}{1}", "            ", deviceText));
             }
         }
-        WriteInfo(string.Format("{0}Detected lock:     {1}", "      ", driverChecker.IsInstalled));
+        WriteInfo(string.Format("{0}Detected lock:     {1}", "      ", driverChecker.LockDetected));
         WriteSeparator();
 
-        // Version checks are skipped when the driver mode is unknown.
-        if (driverLock == null || driverLock.Mode() <= 0)
+        // Version checks are skipped when the driver version is unknown.
+        if (driverLock == null || driverLock.DriverMajor() <= 0)
         {
             WriteInfo("   Version: <unknown>");
         }
@@ -606,13 +606,13 @@ public static partial class LicenseActions
         {
             // An Outdated driver stops the upgrade, with the message that drivers must be upgraded
             // first.
-            if (driverLock.CheckVersionStatus() == DriverLock.VersionState.Outdated)
+            if (driverLock.CheckMinimumVersion() == DriverLock.VersionState.Outdated)
             {
                 WriteDetail(null, "      This driver version is outdated and is no longer supported.");
                 WriteError("      You must upgrade your Sentinel USB drivers before continuing...");
                 return false;
             }
-            if (driverLock.GetVersionLevel() == DriverLock.VersionState.Compatible)
+            if (driverLock.CheckCurrentVersion() == DriverLock.VersionState.Compatible)
             {
                 WriteError("      You may need to upgrade your Sentinel USB drivers...");
             }
@@ -735,7 +735,7 @@ public static partial class LicenseActions
             if (lockNumber != upgradeFile.NewLockNumber())
             {
                 WriteInfo("Attempting to upgrade the lock");
-                driverLock.WriteDeviceId(upgradeFile.NewLockNumber());
+                driverLock.WriteLockNumber(upgradeFile.NewLockNumber());
                 WriteInfo("   Successfully upgraded the lock");
             }
             else

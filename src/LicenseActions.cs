@@ -93,11 +93,11 @@ public static partial class LicenseActions
                     "      ", result, DriverLock.GetErrorMessage(result), stage));
             }
 
-            // Zero from Mode() is the case for an unknown driver version; any other value counts
+            // A driver major version of zero is the case for an unknown driver version; any other value counts
             // as detected.
-            if (sentinel.Mode() != 0)
+            if (sentinel.DriverMajor() != 0)
             {
-                WriteInfo(String.Format("{0}Sentinel USB driver version: {1}.{2}.{3}", "      ", sentinel.Mode(), sentinel.Level(), sentinel.Channel()));
+                WriteInfo(String.Format("{0}Sentinel USB driver version: {1}.{2}.{3}", "      ", sentinel.DriverMajor(), sentinel.DriverMinor(), sentinel.DriverBuild()));
                 found = true;
             }
             else
@@ -105,7 +105,7 @@ public static partial class LicenseActions
                 WriteInfo(String.Format("{0}Sentinel USB driver version: <unknown>", "      "));
             }
 
-            if (DriverLock.IsLocked())
+            if (DriverLock.SupportsTerminalServices())
             {
                 WriteInfo("      Licensing under terminal services is supported");
             }
@@ -120,15 +120,15 @@ public static partial class LicenseActions
             }
 
             // Both start at -1 so that a failed read can be told apart from a value that was read.
-            int ch = -1;
-            int rs = -1;
+            int lockNumber = -1;
+            int customerId = -1;
 
             WriteSeparator();
             WriteInfo("   Reading lock...");
 
             try
             {
-                rs = (int)sentinel.ReadStatus();
+                customerId = (int)sentinel.ReadCustomerId();
             }
             catch (Exception exception)
             {
@@ -137,7 +137,7 @@ public static partial class LicenseActions
 
             try
             {
-                ch = (int)sentinel.ReadDeviceId();
+                lockNumber = (int)sentinel.ReadLockNumber();
             }
             catch (BadImageFormatException exception)
             {
@@ -150,9 +150,9 @@ public static partial class LicenseActions
 
             // The lock number is logged when either read succeeded; a failed one shows as -1, for
             // example "5 - -1".
-            if (ch != -1 || rs != -1)
+            if (lockNumber != -1 || customerId != -1)
             {
-                WriteInfo(String.Format("{0}Lock number:  {1} - {2}", "      ", ch, rs));
+                WriteInfo(String.Format("{0}Lock number:  {1} - {2}", "      ", lockNumber, customerId));
             }
         }
         catch (BadImageFormatException exception)
