@@ -104,24 +104,24 @@ public class DriverChecker
 
         // The scanner settings are changed before any query runs; every later step depends on this
         // configuration.
-        DriverScanner.ScanEnabled = false;
+        DriverScanner.MessagesEnabled = false;
         DriverScanner.ScanServices = false;
-        DriverScanner.ReadSettings(false, false, true, false, false, true, true, true);
+        DriverScanner.ClearLists(false, false, true, false, false, true, true, true);
 
         // Each probe has its own empty catch, so one failing step leaves its fields at their
         // defaults and the scan goes on.
         try
         {
-            foreach (ResolutionDetails driver in DriverScanner.GetDrivers())
+            foreach (UninstallEntry driver in DriverScanner.GetUninstallEntries())
             {
                 // When several drivers match the prefix, the last match wins, because each one
                 // overwrites DriverName.
-                if (driver.GetDisplayName() != null && driver.GetDisplayName().StartsWith("Sentinel System Driver"))
+                if (driver.GetNameAndVersion() != null && driver.GetNameAndVersion().StartsWith("Sentinel System Driver"))
                 {
-                    if (!string.IsNullOrEmpty(driver.Text))
-                        DriverName = driver.Text;
+                    if (!string.IsNullOrEmpty(driver.DisplayVersion))
+                        DriverName = driver.DisplayVersion;
                     else
-                        DriverName = driver.GetDisplayName();
+                        DriverName = driver.GetNameAndVersion();
                 }
             }
         }

@@ -221,14 +221,14 @@ public static partial class DriverScanner
         while (current != previous);
     }
 
-    private static void RaiseScanCompleted(LogMessage message)
+    private static void RaiseMessage(LogMessage message)
     {
         try
         {
             // The handler is copied into a local before the null check, so a concurrent removal
             // cannot make the invoke see null.
             ScanHandler handler = scanHandler;
-            if (!ScanEnabled)
+            if (!MessagesEnabled)
             {
                 return;
             }

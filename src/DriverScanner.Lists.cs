@@ -8,7 +8,7 @@ public static partial class DriverScanner
 
     private static ScanHandler scanHandler;
 
-    public static bool ScanEnabled = true;
+    public static bool MessagesEnabled = true;
     public static bool ScanServices = true;
     public static bool IsEnabled = true;
 
@@ -52,7 +52,7 @@ public static partial class DriverScanner
     /// Each true flag drops what was read of that list, so the next query reads it again. The
     /// updates, servicing packages and path lists are read afresh on every call and keep nothing.
     /// </summary>
-    public static void ReadSettings(bool systemDriverList, bool pnpDriverList, bool uninstallList, bool updateList, bool servicingList, bool nameList, bool installationList, bool pathList)
+    public static void ClearLists(bool systemDriverList, bool pnpDriverList, bool uninstallList, bool updateList, bool servicingList, bool nameList, bool installationList, bool pathList)
     {
         SystemDriversScanned &= !systemDriverList;
         PnpDriversScanned &= !pnpDriverList;
@@ -72,13 +72,13 @@ public static partial class DriverScanner
 
     public static void Reset()
     {
-        ReadSettings(true, true, true, true, true, true, true, true);
+        ClearLists(true, true, true, true, true, true, true, true);
     }
 
     /// <summary>
     /// The uninstall entries of both registry views.
     /// </summary>
-    public static ArrayList GetDrivers()
+    public static ArrayList GetUninstallEntries()
     {
         if (uninstallEntries == null)
         {
@@ -97,10 +97,10 @@ public static partial class DriverScanner
         if (installedNames == null)
         {
             installedNames = new ArrayList();
-            foreach (ResolutionDetails entry in GetDrivers())
+            foreach (UninstallEntry entry in GetUninstallEntries())
             {
-                string name = BuildRedistName(entry.Prefix, entry.Text);
-                if (entry.Prefix.Contains("Visual C++") && entry.Prefix.Contains("Redistributable") && !installedNames.Contains(name))
+                string name = BuildRedistName(entry.DisplayName, entry.DisplayVersion);
+                if (entry.DisplayName.Contains("Visual C++") && entry.DisplayName.Contains("Redistributable") && !installedNames.Contains(name))
                 {
                     installedNames.Add(name);
                 }

@@ -5,7 +5,7 @@ using System;
         private static void Route(LogMessage message)
         {
             // Every send path ends here.
-            RaiseScanCompleted(message);
+            RaiseMessage(message);
         }
 
         private static void SendDefault(string text)
@@ -13,7 +13,7 @@ using System;
             Route(new LogMessage(LogCategories.a, text));
         }
 
-        private static void SendHome(string text)
+        private static void SendErrorDetail(string text)
         {
             Route(new LogMessage(LogCategories.h, text));
         }

@@ -40,7 +40,7 @@ public static partial class DriverScanner
 					}
 					catch (Exception ex)
 					{
-						SendHome(text + ": " + ex.Message);
+						SendErrorDetail(text + ": " + ex.Message);
 					}
 				}
 				finally
@@ -139,24 +139,24 @@ public static partial class DriverScanner
 				{
 					continue;
 				}
-				ResolutionDetails details = new ResolutionDetails();
+				UninstallEntry details = new UninstallEntry();
 				try
 				{
-					details.Prefix = (string)registryKey3.GetValue("DisplayName");
+					details.DisplayName = (string)registryKey3.GetValue("DisplayName");
 				}
 				catch
 				{
 				}
 				try
 				{
-					details.Text = (string)registryKey3.GetValue("DisplayVersion");
+					details.DisplayVersion = (string)registryKey3.GetValue("DisplayVersion");
 				}
 				catch
 				{
 				}
 				try
 				{
-					details.Tag = (string)registryKey3.GetValue("InstallLocation");
+					details.InstallLocation = (string)registryKey3.GetValue("InstallLocation");
 				}
 				catch
 				{
@@ -165,15 +165,15 @@ public static partial class DriverScanner
 				// can appear once per view.
 				if (view == RegistryView.Registry64)
 				{
-					details.Default = "_64";
+					details.ViewSuffix = "_64";
 				}
 				else
 				{
-					details.Default = "_32";
+					details.ViewSuffix = "_32";
 				}
 				// Entries without a display name are dropped, which leaves out nameless uninstall
 				// keys.
-				if (!string.IsNullOrEmpty(details.Prefix))
+				if (!string.IsNullOrEmpty(details.DisplayName))
 				{
 					arrayList.Add(details);
 				}

@@ -316,7 +316,7 @@ public static partial class DriverScanner
 					{
 						// A sub-key that fails to open is logged and skipped, and its siblings are
 						// still walked.
-						SendHome(subKeyName + ": " + ex.Message);
+						SendErrorDetail(subKeyName + ": " + ex.Message);
 					}
 				}
 				finally

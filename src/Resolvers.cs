@@ -349,26 +349,27 @@ public class LogWriter
     }
 }
 
-public class ResolutionDetails
+public class UninstallEntry
 {
-    public string Prefix = "";
-    public string Text = "";
-    public string Tag = "";
-    public string Default = "_??";
+    public string DisplayName = "";
+    public string DisplayVersion = "";
+    public string InstallLocation = "";
+    public string ViewSuffix = "_??";
     public string Comment = "";
 
     /// <summary>
-    /// This returns Prefix, with Text appended after a space unless the prefix already contains it.
+    /// This returns DisplayName, with DisplayVersion appended after a space unless the name already
+    /// contains it.
     /// For example, "Fortran" and "Compiler" give "Fortran Compiler", while "Fortran Compiler" and
     /// "Compiler" stay unchanged.
     /// </summary>
-    public string GetDisplayName()
+    public string GetNameAndVersion()
     {
-        string name = this.Prefix;
+        string name = this.DisplayName;
 
-        if (!string.IsNullOrEmpty(this.Text) && !name.Contains(this.Text))
+        if (!string.IsNullOrEmpty(this.DisplayVersion) && !name.Contains(this.DisplayVersion))
         {
-            name = name + " " + this.Text;
+            name = name + " " + this.DisplayVersion;
         }
 
         return name;
