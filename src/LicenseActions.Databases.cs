@@ -76,7 +76,7 @@ public static partial class LicenseActions
     /// <summary>
     /// Exceptions from reading or parsing are swallowed and reported as false.
     /// </summary>
-    private static bool ProbeDatabase( LicenseDatabase2 database, ref LicenseKind kind, ref int lock_number )
+    private static bool ProbeDatabase( LicenseDatabaseFile database, ref LicenseKind kind, ref int lock_number )
     {
         bool ret;
         string[] file_text;
@@ -253,8 +253,8 @@ public static partial class LicenseActions
             // The service is stopped before the files are checked or deleted.
             ServiceControl.Stop( ServiceName, ServiceDisplayName, false );
 
-            file_in_legacy = LicenseDatabase2.GetLegacyFile();
-            file_out_migrated = LicenseDatabase2.GetMigratedFile();
+            file_in_legacy = LicenseDatabaseFile.GetLegacyFile();
+            file_out_migrated = LicenseDatabaseFile.GetMigratedFile();
 
             // The notice is shown only when both files are missing; if either exists the user must
             // confirm first.
@@ -314,8 +314,8 @@ public static partial class LicenseActions
         WriteSeparator();
         WriteMessage( "Deleting migrated and legacy license databases", true );
 
-        file_in_legacy = LicenseDatabase2.GetLegacyFile();
-        file_out_migrated = LicenseDatabase2.GetMigratedFile();
+        file_in_legacy = LicenseDatabaseFile.GetLegacyFile();
+        file_out_migrated = LicenseDatabaseFile.GetMigratedFile();
 
 
         WriteSeparator();

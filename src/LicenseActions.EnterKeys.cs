@@ -204,7 +204,7 @@ public static partial class LicenseActions
                 return false;
             }
             licenseFile.Parse(licenseLines);
-            licenseFileKind = ((LicenseBase)licenseFile).GetKind();
+            licenseFileKind = licenseFile.GetKind();
             licenseFileLockNumber = licenseFile.LockNumber();
             // Both 0 and negative lock numbers are rejected. Resetting to -1 keeps the "not known"
             // rule even though the method returns right after.
@@ -228,7 +228,7 @@ public static partial class LicenseActions
 
         WriteInfo("Reading license database file");
         WriteInfo("File: " + databasePath);
-        LicenseDatabase2 database = new LicenseDatabase2(databasePath);
+        LicenseDatabaseFile database = new LicenseDatabaseFile(databasePath);
         if (!database.Exists())
         {
             WriteInfo("Database does not exist [no licenses installed]");
@@ -243,8 +243,8 @@ public static partial class LicenseActions
             else if (LicenseBase.IsValid(databaseLines))
             {
                 database.Parse(databaseLines);
-                databaseKind = ((LicenseBase)database).GetKind();
-                databaseLockNumber = ((LicenseBase)database).LockNumber();
+                databaseKind = database.GetKind();
+                databaseLockNumber = database.LockNumber();
                 // Unlike the license file, a bad database lock number does not stop the run; the
                 // database is treated as holding no licenses.
                 if (databaseLockNumber < 0)
@@ -612,18 +612,18 @@ public static partial class LicenseActions
                 mismatchMessage = "The detected lock and License.txt match, and are for the same lock, BUT,\nthey do not match the installed license database file.\n\tLicense database lock number:\t" + databaseLockNumber.ToString() + "\n\tLock number:\t\t" + lockNumber.ToString() + "\n\tLicense.txt lock number:\t\t" + licenseFileLockNumber.ToString() + "\n\nOptions:\n1. select OK to delete the existing license DB for lock " + databaseLockNumber.ToString() + ", and\nthen retry and browse to the same License.txt file for lock " + licenseFileLockNumber.ToString() + ", or\n\n2. select CANCEL to quit this license update,\nthen retry and browse to the correct License.txt file for lock " + expectedLockNumber.ToString() + ".\n";
             }
             else if (databaseLockNumber != -1 && licenseFileLockNumber != -1 && databaseLockNumber == licenseFileLockNumber
-                && ((LicenseBase)licenseFile).GetKind() == LicenseKind.SUL && ((LicenseBase)database).GetKind() == LicenseKind.MUL)
+                && licenseFile.GetKind() == LicenseKind.SUL && database.GetKind() == LicenseKind.MUL)
             {
                 mismatch = true;
                 mismatchTitle = "Unable to install SUL licenses into an MUL database";
-                mismatchMessage = "Unable to install SUL license(s) into an MUL database\n\tLicense database lock number:\t" + databaseLockNumber.ToString() + " (" + ((LicenseBase)database).b() + ")\n\tLicense.txt lock number:\t\t" + licenseFileLockNumber.ToString() + " (" + ((LicenseBase)licenseFile).b() + ")\n\nOptions:\n1. select OK to delete the existing license DB for lock " + databaseLockNumber.ToString() + ", \nthen retry and browse to the same License.txt file for lock " + licenseFileLockNumber.ToString() + ", or\n\n2. select CANCEL to quit this license update, \nthen retry and browse to the correct License.txt file for lock " + expectedLockNumber.ToString() + ".\n";
+                mismatchMessage = "Unable to install SUL license(s) into an MUL database\n\tLicense database lock number:\t" + databaseLockNumber.ToString() + " (" + database.FormatKind() + ")\n\tLicense.txt lock number:\t\t" + licenseFileLockNumber.ToString() + " (" + licenseFile.FormatKind() + ")\n\nOptions:\n1. select OK to delete the existing license DB for lock " + databaseLockNumber.ToString() + ", \nthen retry and browse to the same License.txt file for lock " + licenseFileLockNumber.ToString() + ", or\n\n2. select CANCEL to quit this license update, \nthen retry and browse to the correct License.txt file for lock " + expectedLockNumber.ToString() + ".\n";
             }
             else if (databaseLockNumber != -1 && licenseFileLockNumber != -1 && databaseLockNumber == licenseFileLockNumber
-                && ((LicenseBase)licenseFile).GetKind() == LicenseKind.MUL && ((LicenseBase)database).GetKind() == LicenseKind.SUL)
+                && licenseFile.GetKind() == LicenseKind.MUL && database.GetKind() == LicenseKind.SUL)
             {
                 mismatch = true;
                 mismatchTitle = "Unable to install MUL licenses into an SUL database";
-                mismatchMessage = "Unable to install MUL license(s) into an SUL database\n\tLicense database lock number:\t" + databaseLockNumber.ToString() + " (" + ((LicenseBase)database).b() + ")\n\tLicense.txt lock number:\t\t" + licenseFileLockNumber.ToString() + " (" + ((LicenseBase)licenseFile).b() + ")\n\nOptions:\n1. select OK to delete the existing license DB for lock " + databaseLockNumber.ToString() + ", \nthen retry and browse to the same License.txt file for lock " + licenseFileLockNumber.ToString() + ", or\n\n2. select CANCEL to quit this license update, \nthen retry and browse to the correct License.txt file for lock " + expectedLockNumber.ToString() + ".\n";
+                mismatchMessage = "Unable to install MUL license(s) into an SUL database\n\tLicense database lock number:\t" + databaseLockNumber.ToString() + " (" + database.FormatKind() + ")\n\tLicense.txt lock number:\t\t" + licenseFileLockNumber.ToString() + " (" + licenseFile.FormatKind() + ")\n\nOptions:\n1. select OK to delete the existing license DB for lock " + databaseLockNumber.ToString() + ", \nthen retry and browse to the same License.txt file for lock " + licenseFileLockNumber.ToString() + ", or\n\n2. select CANCEL to quit this license update, \nthen retry and browse to the correct License.txt file for lock " + expectedLockNumber.ToString() + ".\n";
             }
 
             bool deleteDatabase = false;

@@ -57,7 +57,7 @@ public static partial class LicenseActions
 
         l_trial = false;
 
-        var l_sr = new LicenseDatabase2( databasePath );
+        var l_sr = new LicenseDatabaseFile( databasePath );
         l_db_lines = l_sr.ReadLines();
 
         // A non-empty database whose parsed value is 0 sets the trial flag, which forces a save at
@@ -343,7 +343,7 @@ public static partial class LicenseActions
 
         try
         {
-            var l_folder = LicenseDatabase2.GetMigratedFolder();
+            var l_folder = LicenseDatabaseFile.GetMigratedFolder();
 
             if ( !Directory.Exists( l_folder ) )
             {

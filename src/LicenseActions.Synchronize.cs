@@ -14,8 +14,8 @@ public static partial class LicenseActions
     private static bool ResolveLicenseConflict()
     {
         bool bResult = true;
-        string sLegacyFile = LicenseDatabase2.GetLegacyFile();
-        string sMigratedFile = LicenseDatabase2.GetMigratedFile();
+        string sLegacyFile = LicenseDatabaseFile.GetLegacyFile();
+        string sMigratedFile = LicenseDatabaseFile.GetMigratedFile();
         bool bLegacyExists = File.Exists(sLegacyFile);
         bool bMigratedExists = File.Exists(sMigratedFile);
 
@@ -75,8 +75,8 @@ public static partial class LicenseActions
 
             WriteSeparator();
             WriteInfo("   Analyzing both databases");
-            LicenseDatabase2 oLegacy = new LicenseDatabase2(sLegacyFile);
-            LicenseDatabase2 oMigrated = new LicenseDatabase2(sMigratedFile);
+            LicenseDatabaseFile oLegacy = new LicenseDatabaseFile(sLegacyFile);
+            LicenseDatabaseFile oMigrated = new LicenseDatabaseFile(sMigratedFile);
             LicenseKind eLegacyKind = LicenseKind.Unknown;
             int iLegacyLock = 0;
             // ProbeDatabase fills in the license kind and lock ID even for an invalid database, so
@@ -252,7 +252,7 @@ public static partial class LicenseActions
     /// comparison. A missing file, differing text or any I/O exception gives true, so true means a
     /// copy is still needed.
     /// </summary>
-    public static bool AreDatabasesIdentical(string sSourceFile, string sTargetFile)
+    public static bool AreDatabasesDifferent(string sSourceFile, string sTargetFile)
     {
         try
         {
@@ -377,9 +377,9 @@ public static partial class LicenseActions
             return false;
         }
 
-        // AreDatabasesIdentical returns false when both files exist with equal text, so a false
+        // AreDatabasesDifferent returns false when both files exist with equal text, so a false
         // result here means there is nothing to copy and the method reports success.
-        if (!AreDatabasesIdentical(sSourceFile, sTargetFile))
+        if (!AreDatabasesDifferent(sSourceFile, sTargetFile))
         {
             WriteSeparator();
             WriteInfo("   Databases are identical.");
@@ -388,7 +388,7 @@ public static partial class LicenseActions
 
         // The return value is discarded. The call is kept for whatever side effect
         // GetMigratedFolder has on the folder path.
-        LicenseDatabase2.GetMigratedFolder();
+        LicenseDatabaseFile.GetMigratedFolder();
 
         if (!CheckAdministratorRights())
         {
@@ -437,7 +437,7 @@ public static partial class LicenseActions
     {
         WriteSeparator();
         WriteInfo("   Migrating PSCAD legacy licenses to PSCAD 4.6 licenses");
-        string sFolder = LicenseDatabase2.GetMigratedFolder();
+        string sFolder = LicenseDatabaseFile.GetMigratedFolder();
         try
         {
             // File.Copy does not create missing directories, so the folder must exist before the

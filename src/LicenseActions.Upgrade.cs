@@ -294,7 +294,7 @@ public static partial class LicenseActions
             }
 
             licenseFile.Parse(licenseLines);
-            ((LicenseBase)licenseFile).Verify();
+            licenseFile.Verify();
             // The lock number read from License.txt must be positive. A negative value and zero
             // get different messages, but both stop the upgrade.
             int licenseFileLock = licenseFile.LockNumber();
@@ -319,7 +319,7 @@ public static partial class LicenseActions
         WriteInfo("File: " + databasePath);
         // A missing, empty or invalid database is not an error here. It only decides what the
         // summary reports and whether the mismatch prompt appears later.
-        LicenseDatabase2 database = new LicenseDatabase2(databasePath);
+        LicenseDatabaseFile database = new LicenseDatabaseFile(databasePath);
         if (!database.Exists())
         {
             WriteInfo("Database does not exist [no licenses installed]");
@@ -334,8 +334,8 @@ public static partial class LicenseActions
             else if (LicenseBase.IsValid(databaseLines))
             {
                 database.Parse(databaseLines);
-                ((LicenseBase)database).Verify();
-                int databaseLock = ((LicenseBase)database).LockNumber();
+                database.Verify();
+                int databaseLock = database.LockNumber();
                 if (databaseLock < 0)
                 {
                     WriteInfo("Specified lock number is invalid. Database may be corrupt.");
@@ -515,9 +515,9 @@ public static partial class LicenseActions
         {
             WriteInfo("   license DB: (does not exist)");
         }
-        else if (((LicenseBase)database).LockNumber() > 0)
+        else if (database.LockNumber() > 0)
         {
-            WriteInfo("   license DB: " + ((LicenseBase)database).LockNumber().ToString() + " (installed)");
+            WriteInfo("   license DB: " + database.LockNumber().ToString() + " (installed)");
         }
         else
         {
@@ -687,19 +687,19 @@ public static partial class LicenseActions
         // A database for a different lock blocks the upgrade unless the user agrees. The database
         // is deleted further down whether or not it matched, so OK here means deletion. A database
         // lock number of zero or less skips the prompt.
-        if (((LicenseBase)database).LockNumber() > 0 &&
-            ((LicenseBase)database).LockNumber() != upgradeFile.OldLockNumber() &&
-            ((LicenseBase)database).LockNumber() != upgradeFile.NewLockNumber())
+        if (database.LockNumber() > 0 &&
+            database.LockNumber() != upgradeFile.OldLockNumber() &&
+            database.LockNumber() != upgradeFile.NewLockNumber())
         {
             WriteSeparator();
             WriteDetail(null, "The installed license database specifies a different lock");
-            WriteDetail(null, "   License database specifies lock: " + ((LicenseBase)database).LockNumber().ToString());
+            WriteDetail(null, "   License database specifies lock: " + database.LockNumber().ToString());
             WriteDetail(null, "   Lock currently inserted is: " + lockNumber.ToString());
             WriteInfo("Asking user for permission to delete existing license database...");
 
             string question = string.Concat(
                 "The installed license database specifies a different lock\tLicense database specifies lock: ",
-                ((LicenseBase)database).LockNumber().ToString(),
+                database.LockNumber().ToString(),
                 "\n\tLock currently inserted is: ",
                 lockNumber.ToString(),
                 "\n\nDelete the existing licence database file and proceed anyways?");

@@ -174,7 +174,7 @@ public static partial class LicenseActions
         Boolean denied;
         String filename;
         Int32 lockNumber;
-        LicenseDatabase2 database;
+        LicenseDatabaseFile database;
         String[] entries;
         Boolean legacyExists;
         Int32 legacyLock;
@@ -365,7 +365,7 @@ public static partial class LicenseActions
         }
 
         lockNumber = -1;
-        database = new LicenseDatabase2(filename);
+        database = new LicenseDatabaseFile(filename);
 
         entries = database.ReadLines();
         // An empty or badly formed file is rejected before parsing. Nothing has been changed on
@@ -399,14 +399,14 @@ public static partial class LicenseActions
             return false;
         }
 
-        legacyExists = File.Exists(LicenseDatabase2.GetLegacyFile());
+        legacyExists = File.Exists(LicenseDatabaseFile.GetLegacyFile());
         legacyLock = -1;
 
         // A legacy database that exists but loads no entries is treated as absent, so the prompt
         // below does not report its lock.
         if (legacyExists)
         {
-            legacy = new LicenseDatabase(LicenseDatabase2.GetLegacyFile());
+            legacy = new LicenseDatabase(LicenseDatabaseFile.GetLegacyFile());
             if (legacy.Load(true, false) > 0)
             {
                 legacyLock = legacy.GetLockNumber();
@@ -417,12 +417,12 @@ public static partial class LicenseActions
             }
         }
 
-        migratedExists = File.Exists(LicenseDatabase2.GetMigratedFile());
+        migratedExists = File.Exists(LicenseDatabaseFile.GetMigratedFile());
         migratedLock = -1;
 
         if (migratedExists)
         {
-            migrated = new LicenseDatabase(LicenseDatabase2.GetMigratedFile());
+            migrated = new LicenseDatabase(LicenseDatabaseFile.GetMigratedFile());
             if (migrated.Load(true, false) > 0)
             {
                 migratedLock = migrated.GetLockNumber();
@@ -500,7 +500,7 @@ public static partial class LicenseActions
         {
             WriteSeparator();
             WriteInfo("Copying new database to migrated database folder");
-            File.Copy(filename, LicenseDatabase2.GetMigratedFile());
+            File.Copy(filename, LicenseDatabaseFile.GetMigratedFile());
             WriteInfo("   Done");
         }
         catch (Exception exception)

@@ -184,7 +184,7 @@ public class LicenseDatabase
 			LogInfo("No licenses installed");
 			return 0;
 		}
-		LicenseDatabase2 file = new LicenseDatabase2(path);
+		LicenseDatabaseFile file = new LicenseDatabaseFile(path);
 		string[] lines = file.ReadLines();
 		if (LicenseLineUtil.IsNullOrEmpty(lines))
 		{
@@ -290,8 +290,8 @@ public class LicenseDatabase
 				}
 				// The closing "!N" line holds the checksum of the lines above, which LoadFile checks.
 				content += "!" + this.ComputeChecksum(content).ToString() + "\n";
-				LicenseDatabase2 file = new LicenseDatabase2(this.filePath);
-				file.a(content);
+				LicenseDatabaseFile file = new LicenseDatabaseFile(this.filePath);
+				file.WriteText(content);
 				result = true;
 			}
 		}

@@ -132,7 +132,7 @@ public class LicenseBase
         return File.GetLastWriteTime(path);
     }
 
-    public string b()
+    public string FormatKind()
     {
         return LicenseTypeFormatter.Format(GetKind());
     }
@@ -148,16 +148,16 @@ public class LicenseFile : LicenseBase
 /// <summary>
 /// The license database file lmgr-hvdc: one "key:expiry" line a license.
 /// </summary>
-public class LicenseDatabase2 : LicenseBase
+public class LicenseDatabaseFile : LicenseBase
 {
     private const string FileName = "lmgr-hvdc";
 
-    public LicenseDatabase2(string path)
+    public LicenseDatabaseFile(string path)
     {
         Load(path);
     }
 
-    public void a(string text)
+    public void WriteText(string text)
     {
         File.WriteAllText(path, text);
     }

@@ -41,8 +41,8 @@ public class LicenseUpdateForm : Form
         headingFont = new Font(log.Font, FontStyle.Bold);
 
         ToolStripMenuItem actions = new ToolStripMenuItem("&Actions");
-        actions.DropDownItems.Add("Enter license keys...", null, (sender, e) => LicenseActions.UpdateLicenses(false, LicenseDatabase2.GetMigratedFile(), null));
-        actions.DropDownItems.Add("Upgrade license keys and lock...", null, (sender, e) => LicenseActions.RunUpgrade(LicenseDatabase2.GetMigratedFile()));
+        actions.DropDownItems.Add("Enter license keys...", null, (sender, e) => LicenseActions.UpdateLicenses(false, LicenseDatabaseFile.GetMigratedFile(), null));
+        actions.DropDownItems.Add("Upgrade license keys and lock...", null, (sender, e) => LicenseActions.RunUpgrade(LicenseDatabaseFile.GetMigratedFile()));
         actions.DropDownItems.Add("Import a license database file...", null, (sender, e) => LicenseActions.ImportLicenseDatabase());
         actions.DropDownItems.Add("Synchronize license databases", null, (sender, e) => LicenseActions.SynchronizeDatabases());
         actions.DropDownItems.Add("Migrate license database", null, (sender, e) => LicenseActions.MigrateDatabase());

@@ -46,7 +46,7 @@ public class EnterKeysTests
         {
             Keys.Database(machine.Migrated, Keys.License(1234, LicenseKind.MUL));
             Assert.Contains("ERROR: Cannot add a single-user licence to a multi-user database.", Enter(machine, Keys.License(1234, LicenseKind.SUL)));
-            LicenseDatabase2 database = new LicenseDatabase2(machine.Migrated);
+            LicenseDatabaseFile database = new LicenseDatabaseFile(machine.Migrated);
             database.Parse(database.ReadLines());
             Assert.Equal(LicenseKind.MUL, database.GetKind());
         }

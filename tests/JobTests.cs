@@ -81,7 +81,7 @@ public class JobTests
             string log = machine.Run("Enter license keys...", "Select the License.txt", license);
             Assert.Contains("Added new license to database.", log);
             Assert.Contains("Quantity of licence: 5 MUL", log);
-            LicenseDatabase2 database = new LicenseDatabase2(machine.Migrated);
+            LicenseDatabaseFile database = new LicenseDatabaseFile(machine.Migrated);
             database.Parse(database.ReadLines());
             Assert.Equal(1234, database.LockNumber());
             string saved = File.ReadAllText(machine.Migrated);
@@ -119,7 +119,7 @@ public class JobTests
             Assert.Contains("lock=2000", File.ReadAllText(Environment.GetEnvironmentVariable("SX32W_LOCK_FILE")));
             Assert.Contains("Verification code: ", log);
             Assert.Contains("Upgrade was successful", log);
-            LicenseDatabase2 database = new LicenseDatabase2(machine.Migrated);
+            LicenseDatabaseFile database = new LicenseDatabaseFile(machine.Migrated);
             database.Parse(database.ReadLines());
             Assert.Equal(2000, database.LockNumber());
         }

@@ -46,7 +46,7 @@ public class LicenseDataTests
         Assert.Equal(LicenseKind.Unknown, file.GetKind());
         file.Parse(new string[] { sul, Keys.Key(Keys.License(1234, LicenseKind.SUL, 12)) });
         Assert.Equal(1234, file.LockNumber());
-        Assert.Equal("SUL", file.b());
+        Assert.Equal("SUL", file.FormatKind());
         Assert.True(file.Verify());
         file.Parse(new string[] { sul, Keys.Key(Keys.License(5678, LicenseKind.SUL)) });
         Assert.Equal(-1, file.LockNumber());

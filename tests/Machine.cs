@@ -55,12 +55,12 @@ public sealed class Machine : IDisposable
 
     public string Legacy
     {
-        get { return LicenseDatabase2.GetLegacyFile(); }
+        get { return LicenseDatabaseFile.GetLegacyFile(); }
     }
 
     public string Migrated
     {
-        get { return LicenseDatabase2.GetMigratedFile(); }
+        get { return LicenseDatabaseFile.GetMigratedFile(); }
     }
 
     /// <summary>

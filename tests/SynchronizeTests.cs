@@ -58,7 +58,7 @@ public class SynchronizeTests
             Keys.Database(machine.Legacy, Keys.License(1234, LicenseKind.MUL), other);
             string log = machine.Run("Synchronize license databases");
             Assert.Contains("Merging migrated and legacy license databases", log);
-            LicenseDatabase2 merged = new LicenseDatabase2(machine.Migrated);
+            LicenseDatabaseFile merged = new LicenseDatabaseFile(machine.Migrated);
             merged.Parse(merged.ReadLines());
             Assert.Equal(2, merged.GetCount());
             Assert.Equal(File.ReadAllText(machine.Migrated), File.ReadAllText(machine.Legacy));
