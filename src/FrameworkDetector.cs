@@ -9,9 +9,9 @@ using Microsoft.Win32;
 internal class FrameworkDetector : LogWriter {
 
     private FrameworkVersion edition;
-    private string platform;
+    private string installedVersion;
     private int release;
-    private string versionString;
+    private string releaseText;
     private bool installed;
     private int servicePack;
 
@@ -23,12 +23,12 @@ internal class FrameworkDetector : LogWriter {
             edition = value;
         }
     }
-    public string Platform {
+    public string InstalledVersion {
         get {
-            return platform;
+            return installedVersion;
         }
         private set {
-            platform = value;
+            installedVersion = value;
         }
     }
     public int Release {
@@ -39,12 +39,12 @@ internal class FrameworkDetector : LogWriter {
             release = value;
         }
     }
-    public string VersionString {
+    public string ReleaseText {
         get {
-            return versionString;
+            return releaseText;
         }
         private set {
-            versionString = value;
+            releaseText = value;
         }
     }
     public bool Installed {
@@ -56,128 +56,128 @@ internal class FrameworkDetector : LogWriter {
         }
     }
     /// <summary>
-    /// Defaults describe "not installed". Refresh sets Installed and Platform only on a match, so
+    /// Defaults describe "not installed". Refresh sets Installed and InstalledVersion only on a match, so
     /// these values stay when any check fails.
     /// </summary>
     public FrameworkDetector() {
         Edition = FrameworkVersion.None;
-        Platform = "";
+        InstalledVersion = "";
         Release = 0;
-        VersionString = "";
+        ReleaseText = "";
         servicePack = 0;
         Installed = false;
     }
     /// <summary>
-    /// Builds the description from Edition and Platform. 2.0 and 3.0 add "(SPn)" only for a level
+    /// Builds the description from Edition and InstalledVersion. 2.0 and 3.0 add "(SPn)" only for a level
     /// above zero, while 3.5 SP always adds it, because that edition only matches when a level
     /// above zero was read.
     /// </summary>
-    public string NotifyChanged() {
+    public string GetDescription() {
         string text;
         switch (Edition) {
             case FrameworkVersion.Net20: {
-                text = string.Concat("2.0:  ", LogWriter.Indent1, Platform);
+                text = string.Concat("2.0:  ", LogWriter.Indent1, InstalledVersion);
                 if (servicePack > 0) {
                     text = string.Concat(text, " (SP", servicePack.ToString(), ")");
                 }
                 return text;
             }
             case FrameworkVersion.Net30: {
-                text = string.Concat("3.0:  ", LogWriter.Indent1, Platform);
+                text = string.Concat("3.0:  ", LogWriter.Indent1, InstalledVersion);
                 if (servicePack > 0) {
                     text = string.Concat(text, " (SP", servicePack.ToString(), ")");
                 }
                 return text;
             }
             case FrameworkVersion.Net35: {
-                return string.Concat("3.5:  ", LogWriter.Indent1, Platform);
+                return string.Concat("3.5:  ", LogWriter.Indent1, InstalledVersion);
             }
             case FrameworkVersion.Net35SP: {
-                return string.Concat(string.Concat("3.5:  ", LogWriter.Indent1, Platform), " (SP", servicePack.ToString(), ")");
+                return string.Concat(string.Concat("3.5:  ", LogWriter.Indent1, InstalledVersion), " (SP", servicePack.ToString(), ")");
             }
             case FrameworkVersion.Net40: {
-                return string.Concat("4.0:  ", LogWriter.Indent1, Platform);
+                return string.Concat("4.0:  ", LogWriter.Indent1, InstalledVersion);
             }
             case FrameworkVersion.Net40Client: {
-                return string.Concat("4.0:  ", LogWriter.Indent1, Platform, " Client Profile");
+                return string.Concat("4.0:  ", LogWriter.Indent1, InstalledVersion, " Client Profile");
             }
             case FrameworkVersion.Net40Full: {
-                return string.Concat("4.0:  ", LogWriter.Indent1, Platform, " Extended/Full");
+                return string.Concat("4.0:  ", LogWriter.Indent1, InstalledVersion, " Extended/Full");
             }
             case FrameworkVersion.Net45BetaClient: {
-                return string.Concat(string.Concat("4.5:  ", LogWriter.Indent1), Platform, " (Beta) Client Profile");
+                return string.Concat(string.Concat("4.5:  ", LogWriter.Indent1), InstalledVersion, " (Beta) Client Profile");
             }
             case FrameworkVersion.Net45BetaFull: {
-                return string.Concat(string.Concat("4.5:  ", LogWriter.Indent1), Platform, " (Beta) Extended/Full");
+                return string.Concat(string.Concat("4.5:  ", LogWriter.Indent1), InstalledVersion, " (Beta) Extended/Full");
             }
             case FrameworkVersion.Net45Client: {
-                return string.Concat("4.5:  ", LogWriter.Indent1, Platform, " Client Profile");
+                return string.Concat("4.5:  ", LogWriter.Indent1, InstalledVersion, " Client Profile");
             }
             case FrameworkVersion.Net45Full: {
-                return string.Concat("4.5:  ", LogWriter.Indent1, Platform, " Extended/Full");
+                return string.Concat("4.5:  ", LogWriter.Indent1, InstalledVersion, " Extended/Full");
             }
             case FrameworkVersion.Net451Client: {
-                return string.Concat("4.5.1:", LogWriter.Indent1, Platform, " Client Profile");
+                return string.Concat("4.5.1:", LogWriter.Indent1, InstalledVersion, " Client Profile");
             }
             case FrameworkVersion.Net451Full: {
-                return string.Concat("4.5.1:", LogWriter.Indent1, Platform, " Extended/Full");
+                return string.Concat("4.5.1:", LogWriter.Indent1, InstalledVersion, " Extended/Full");
             }
             case FrameworkVersion.Net452Client: {
-                return string.Concat("4.5.2:", LogWriter.Indent1, Platform, " Client Profile");
+                return string.Concat("4.5.2:", LogWriter.Indent1, InstalledVersion, " Client Profile");
             }
             case FrameworkVersion.Net452Full: {
-                return string.Concat("4.5.2:", LogWriter.Indent1, Platform, " Extended/Full");
+                return string.Concat("4.5.2:", LogWriter.Indent1, InstalledVersion, " Extended/Full");
             }
             case FrameworkVersion.Net46RcClient: {
-                return string.Concat("4.6:  ", LogWriter.Indent1, Platform, " RC Client Profile");
+                return string.Concat("4.6:  ", LogWriter.Indent1, InstalledVersion, " RC Client Profile");
             }
             case FrameworkVersion.Net46RcFull: {
-                return string.Concat("4.6:  ", LogWriter.Indent1, Platform, " RC Extended/Full");
+                return string.Concat("4.6:  ", LogWriter.Indent1, InstalledVersion, " RC Extended/Full");
             }
             case FrameworkVersion.Net46Client: {
-                return string.Concat("4.6:  ", LogWriter.Indent1, Platform, " Client Profile");
+                return string.Concat("4.6:  ", LogWriter.Indent1, InstalledVersion, " Client Profile");
             }
             case FrameworkVersion.Net46Full: {
-                return string.Concat("4.6:  ", LogWriter.Indent1, Platform, " Extended/Full");
+                return string.Concat("4.6:  ", LogWriter.Indent1, InstalledVersion, " Extended/Full");
             }
             case FrameworkVersion.Net461Client: {
-                return string.Concat("4.6.1:", LogWriter.Indent1, Platform, " Client Profile");
+                return string.Concat("4.6.1:", LogWriter.Indent1, InstalledVersion, " Client Profile");
             }
             case FrameworkVersion.Net461Full: {
-                return string.Concat("4.6.1:", LogWriter.Indent1, Platform, " Extended/Full");
+                return string.Concat("4.6.1:", LogWriter.Indent1, InstalledVersion, " Extended/Full");
             }
             case FrameworkVersion.Net462Client: {
-                return string.Concat("4.6.2:", LogWriter.Indent1, Platform, " Client Profile");
+                return string.Concat("4.6.2:", LogWriter.Indent1, InstalledVersion, " Client Profile");
             }
             case FrameworkVersion.Net462Full: {
-                return string.Concat("4.6.2:", LogWriter.Indent1, Platform, " Extended/Full");
+                return string.Concat("4.6.2:", LogWriter.Indent1, InstalledVersion, " Extended/Full");
             }
             case FrameworkVersion.Net47Client: {
-                return string.Concat("4.7:  ", LogWriter.Indent1, Platform, " Client Profile");
+                return string.Concat("4.7:  ", LogWriter.Indent1, InstalledVersion, " Client Profile");
             }
             case FrameworkVersion.Net47Full: {
-                return string.Concat("4.7:  ", LogWriter.Indent1, Platform, " Extended/Full");
+                return string.Concat("4.7:  ", LogWriter.Indent1, InstalledVersion, " Extended/Full");
             }
             case FrameworkVersion.Net471Client: {
-                return string.Concat("4.7.1:", LogWriter.Indent1, Platform, " Client Profile");
+                return string.Concat("4.7.1:", LogWriter.Indent1, InstalledVersion, " Client Profile");
             }
             case FrameworkVersion.Net471Full: {
-                return string.Concat("4.7.1:", LogWriter.Indent1, Platform, " Extended/Full");
+                return string.Concat("4.7.1:", LogWriter.Indent1, InstalledVersion, " Extended/Full");
             }
             case FrameworkVersion.Net472Client: {
-                return string.Concat("4.7.2:", LogWriter.Indent1, Platform, " Client Profile");
+                return string.Concat("4.7.2:", LogWriter.Indent1, InstalledVersion, " Client Profile");
             }
             case FrameworkVersion.Net472Full: {
-                return string.Concat("4.7.2:", LogWriter.Indent1, Platform, " Extended/Full");
+                return string.Concat("4.7.2:", LogWriter.Indent1, InstalledVersion, " Extended/Full");
             }
             case FrameworkVersion.Net48Client: {
-                return string.Concat("4.8:  ", LogWriter.Indent1, Platform, " Client Profile");
+                return string.Concat("4.8:  ", LogWriter.Indent1, InstalledVersion, " Client Profile");
             }
             case FrameworkVersion.Net48Full: {
-                return string.Concat("4.8:  ", LogWriter.Indent1, Platform, " Extended/Full");
+                return string.Concat("4.8:  ", LogWriter.Indent1, InstalledVersion, " Extended/Full");
             }
             case FrameworkVersion.Net481Full: {
-                return string.Concat("4.8.1:", LogWriter.Indent1, Platform, " Extended/Full");
+                return string.Concat("4.8.1:", LogWriter.Indent1, InstalledVersion, " Extended/Full");
             }
             default: {
                 return "Unknown";
@@ -189,18 +189,18 @@ internal class FrameworkDetector : LogWriter {
     /// Extended/Full  [Release = 528040]". Editions whose key has no Release value get the bare
     /// description.
     /// </summary>
-    public string WriteBlankLine() {
-        if (string.IsNullOrEmpty(VersionString)) {
-            return NotifyChanged();
+    public string GetReportLine() {
+        if (string.IsNullOrEmpty(ReleaseText)) {
+            return GetDescription();
         }
-        return string.Format("{0}  [Release = {1}]", NotifyChanged(), VersionString);
+        return string.Format("{0}  [Release = {1}]", GetDescription(), ReleaseText);
     }
     /// <summary>
     /// Must be called before Refresh. With the default None, Refresh returns at once and nothing is
     /// detected.
     /// </summary>
-    public void SetEdition(FrameworkVersion A_0) {
-        Edition = A_0;
+    public void SetEdition(FrameworkVersion frameworkVersion) {
+        Edition = frameworkVersion;
     }
     /// <summary>
     /// All failures end quietly with Installed left false: a missing key, an Install value other
@@ -338,7 +338,7 @@ internal class FrameworkDetector : LogWriter {
                     int number = (int)releaseValue;
                     if (number > 0) {
                         Release = number;
-                        VersionString = number.ToString();
+                        ReleaseText = number.ToString();
                     }
                 }
             }
@@ -350,7 +350,7 @@ internal class FrameworkDetector : LogWriter {
             if (!string.IsNullOrEmpty(version)) {
                 version = version.Trim();
             }
-            // A key without Version is accepted only for 2.0 on OS version 5.1. There Platform is
+            // A key without Version is accepted only for 2.0 on OS version 5.1. There InstalledVersion is
             // built from the directory and Increment, e.g. Increment "42" gives "2.0.50727.42".
             if (string.IsNullOrEmpty(version)) {
                 if (Edition != FrameworkVersion.Net20) {
@@ -367,7 +367,7 @@ internal class FrameworkDetector : LogWriter {
                     return;
                 }
                 Installed = true;
-                Platform = directory + "." + increment;
+                InstalledVersion = directory + "." + increment;
                 return;
             }
             // Throws on a malformed version string. The outer catch returns, so Installed stays
@@ -486,8 +486,8 @@ internal class FrameworkDetector : LogWriter {
             }
             if (found) {
                 Installed = true;
-                // Platform holds the trimmed Version string, shown in the log line.
-                Platform = version;
+                // InstalledVersion holds the trimmed Version string, shown in the log line.
+                InstalledVersion = version;
             }
         }
         catch {
@@ -505,7 +505,7 @@ internal class FrameworkDetector : LogWriter {
     public override void Close() {
         try {
             if (Installed) {
-                LogWriter.WriteLine(LogWriter.Indent1 + WriteBlankLine());
+                LogWriter.WriteLine(LogWriter.Indent1 + GetReportLine());
             }
         }
         catch {

@@ -7,7 +7,7 @@ public class InstallationInfo
 
 	public int ReleaseYear { get; private set; }
 
-	public Edition Edition { get; private set; }
+	public Architecture Architecture { get; private set; }
 
 	public string ProductName { get; private set; }
 
@@ -17,7 +17,7 @@ public class InstallationInfo
 	{
 		ReleaseYear = A_0;
 		ProductName = A_1;
-		Edition = RedistributableExtensions.ParseArchitecture(ProductName, Edition.a);
+		Architecture = RedistributableExtensions.ParseArchitecture(ProductName, Architecture.a);
 		ProductVersion = A_2;
 	}
 

@@ -89,7 +89,7 @@ public class LicenseUpdateForm : Form
             detector.Close();
         }
         VersionDetector.Start(false);
-        VersionDetector.WriteBlankLine().Close();
+        VersionDetector.GetInstance().Close();
         VcRedistDetector redistributables = new VcRedistDetector();
         redistributables.DetectRedistributables();
         redistributables.WriteReport();

@@ -50,7 +50,7 @@ public enum Product
     LockRuntime = Vc2015X86
 }
 
-public enum Edition
+public enum Architecture
 {
     X86,
     X64,

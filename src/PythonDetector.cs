@@ -21,8 +21,8 @@ public class PythonDetector : DetectorBase
     private string[] ShellRun(string exeName, string arguments, string verb)
     {
       System.Diagnostics.Process mProcess = null;
-      int timeOut = 0;
-      string[] new_process_BucketsArray = new string[] { };
+      int pollCount = 0;
+      string[] lines = new string[] { };
       try
       {
         var sOutput = @"";
@@ -61,14 +61,14 @@ public class PythonDetector : DetectorBase
           mProcess.BeginErrorReadLine();
 
           System.Threading.Thread.Sleep(10);
-          timeOut = 0;
+          pollCount = 0;
           // Polls up to 10 times at 100 ms, plus the initial 10 ms sleep, so a hung launcher is
           // given about one second before it is killed.
-          while (timeOut < 10)
+          while (pollCount < 10)
           {
             if (mProcess.HasExited) { break; }
             System.Threading.Thread.Sleep(100);
-            timeOut++;
+            pollCount++;
           }
 
           // An exited launcher is waited for until its queued output lines are delivered. Async
@@ -101,14 +101,13 @@ public class PythonDetector : DetectorBase
         // Any failure to start or run the launcher is swallowed above, so this yields whatever was
         // collected, possibly nothing, and the caller sees an empty result.
         sOutput = _stdOutput.ToString();
-        _errorOutput.ToString();
 
-        new_process_BucketsArray = MySplit(sOutput);
+        lines = SplitLines(sOutput);
       }
       catch
       {
       }
-      return new_process_BucketsArray;
+      return lines;
     }
 
     private void OutputDataReceived(object sendingProcess, System.Diagnostics.DataReceivedEventArgs outLine)
@@ -142,10 +141,10 @@ public class PythonDetector : DetectorBase
       }
     }
 
-    private string[] MySplit(string mystr)
+    private string[] SplitLines(string text)
     {
       int i = 0;
-      string[] resStringArray = LicenseLineUtil.a(mystr);
+      string[] resStringArray = LicenseLineUtil.a(text);
 
       if (LicenseLineUtil.IsNullOrEmpty(resStringArray))
       {
@@ -165,10 +164,10 @@ public class PythonDetector : DetectorBase
 
     public void DetectPythonVersions()
     {
-      string[] PythonVersions = { };
+      string[] outputLines = { };
       int i = 0;
-      string verStr = String.Empty;
-      WindowsVersion aE = null;
+      string line = String.Empty;
+      WindowsVersion version = null;
 
       if (IsVerbose)
       {
@@ -177,30 +176,29 @@ public class PythonDetector : DetectorBase
 
       // The -3 switch selects a Python 3 interpreter, which prints its version as
       // major.minor.micro joined with dots, one version per line.
-      PythonVersions = ShellRun("py", "-3 -c \"import sys; print(*sys.version_info[:3], sep = '.')\"", "");
-      if (LicenseLineUtil.IsNullOrEmpty(PythonVersions))
+      outputLines = ShellRun("py", "-3 -c \"import sys; print(*sys.version_info[:3], sep = '.')\"", "");
+      if (LicenseLineUtil.IsNullOrEmpty(outputLines))
       {
         return;
       }
 
-      string[] lines = PythonVersions;
-      for (i = 0; i < lines.Length; i++)
+      for (i = 0; i < outputLines.Length; i++)
       {
-        verStr = lines[i];
-        if (string.IsNullOrEmpty(verStr))
+        line = outputLines[i];
+        if (string.IsNullOrEmpty(line))
         {
           continue;
         }
 
-        aE = WindowsVersion.Parse(verStr);
+        version = WindowsVersion.Parse(line);
         // Lines that do not parse, or parse to an invalid version, are skipped without being
         // reported.
-        if (aE == null || !aE.IsVersionValid)
+        if (version == null || !version.IsVersionValid)
         {
           continue;
         }
 
-        this.versions.Add(aE);
+        this.versions.Add(version);
       }
     }
 
@@ -212,16 +210,16 @@ public class PythonDetector : DetectorBase
     {
     }
 
-    protected void RaiseMessage(LogMessage eventArgs)
+    protected void RaiseMessage(LogMessage message)
     {
       try
       {
         // The static sink is copied to a local so a concurrent change cannot null it between the
         // check and the call; exceptions from listeners are swallowed.
         LogSink sink = messageSink;
-        if (sink != null && eventArgs != null)
+        if (sink != null && message != null)
         {
-          sink(this, eventArgs);
+          sink(this, message);
         }
       }
       catch
@@ -229,9 +227,9 @@ public class PythonDetector : DetectorBase
       }
     }
 
-    private void ReportMessage(LogMessage eventArgs)
+    private void ReportMessage(LogMessage message)
     {
-      this.RaiseMessage(eventArgs);
+      this.RaiseMessage(message);
     }
 
     private void ReportText(string text)

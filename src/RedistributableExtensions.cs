@@ -32,7 +32,7 @@ public static class RedistributableExtensions
     /// "(x64)" both give X64. Leading or trailing spaces, or other spellings such as "amd64", do
     /// not match and fall through to defaultValue, the same as null or empty text does.
     /// </summary>
-    public static Edition ParseArchitecture(string text, Edition defaultValue)
+    public static Architecture ParseArchitecture(string text, Architecture defaultValue)
     {
         if (string.IsNullOrEmpty(text))
         {
@@ -42,15 +42,15 @@ public static class RedistributableExtensions
         // output parses back to the same edition.
         if (string.Compare(text, "x64", true) == 0 || string.Compare(text, "(x64)", true) == 0)
         {
-            return Edition.X64;
+            return Architecture.X64;
         }
         if (string.Compare(text, "x86", true) == 0 || string.Compare(text, "(x86)", true) == 0)
         {
-            return Edition.X86;
+            return Architecture.X86;
         }
         if (string.Compare(text, "Any", true) == 0 || string.Compare(text, "(Any)", true) == 0)
         {
-            return Edition.Any;
+            return Architecture.Any;
         }
         return defaultValue;
     }
@@ -173,16 +173,16 @@ public static class RedistributableExtensions
     }
 
     /// <summary>
-    /// Only ever returns X64 or X86, never Edition.Any. Product.None and values outside the enum
-    /// come back as X86, because the check relies on IsX64Build alone.
+    /// Only ever returns X64 or X86, never Architecture.Any. Product.None and values outside the
+    /// enum come back as X86, because the check relies on IsX64Build alone.
     /// </summary>
-    public static Edition GetArchitecture(this Product product)
+    public static Architecture GetArchitecture(this Product product)
     {
         if (IsX64Build(product))
         {
-            return Edition.X64;
+            return Architecture.X64;
         }
-        return Edition.X86;
+        return Architecture.X86;
     }
 
     /// <summary>

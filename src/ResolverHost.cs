@@ -24,7 +24,7 @@ using System.Security.Cryptography.X509Certificates;
 /// </summary>
 public static class ResolverHost
 {
-    private static bool _Start;
+    private static bool detectionPending;
     private static ClockMonitor rClock;
     private static DetectionLauncher rLauncher;
     private static VcRedistDetector rDetector;
@@ -32,12 +32,12 @@ public static class ResolverHost
     public static void Initialize()
     {
         // Setting this flag makes the next CanResolve call run every check again.
-        ResolverHost._Start = true;
+        ResolverHost.detectionPending = true;
     }
 
     static ResolverHost()
     {
-        ResolverHost._Start = true;
+        ResolverHost.detectionPending = true;
         ResolverHost.rClock = new ClockMonitor();
         ResolverHost.rLauncher = new DetectionLauncher();
         ResolverHost.rDetector = new VcRedistDetector();
@@ -47,28 +47,28 @@ public static class ResolverHost
     /// Each query first makes sure the one-time detection has run. The result then comes from
     /// static detector state.
     /// </summary>
-    public static bool CanResolve(Product e)
+    public static bool CanResolve(Product product)
     {
-        Reset();
+        EnsureDetectionRun();
 
         if (ResolverHost.rDetector == null)
         {
             return false;
         }
 
-        return VcRedistDetector.ShouldReport(e);
+        return VcRedistDetector.IsInstalledOrSuperseded(product);
     }
 
-    public static bool CanResolve(Product e, Version v)
+    public static bool CanResolve(Product product, Version version)
     {
-        Reset();
+        EnsureDetectionRun();
 
         if (ResolverHost.rDetector == null)
         {
             return false;
         }
 
-        return VcRedistDetector.IsVersionInstalled(e, v);
+        return VcRedistDetector.IsVersionInstalled(product, version);
     }
 
     /// <summary>
@@ -76,9 +76,9 @@ public static class ResolverHost
     /// scan. The flag is cleared only after all of them finish, so if one throws, the whole
     /// sequence runs again on the next query.
     /// </summary>
-    private static void Reset()
+    private static void EnsureDetectionRun()
     {
-        if (ResolverHost._Start == false)
+        if (ResolverHost.detectionPending == false)
         {
             return;
         }
@@ -87,6 +87,6 @@ public static class ResolverHost
         ResolverHost.rClock.Reset();
         ResolverHost.rLauncher.Run();
         ResolverHost.rDetector.DetectRedistributables();
-        ResolverHost._Start = false;
+        ResolverHost.detectionPending = false;
     }
 }

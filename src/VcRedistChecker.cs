@@ -113,15 +113,15 @@ public class VcRedistChecker : LogWriter
 	/// Uses the same threshold of 3 as Close, so this is true exactly when Close writes its summary
 	/// line.
 	/// </summary>
-	public bool NotifyChanged()
+	public bool MeetsReportThreshold()
 	{
 		return score >= 3;
 	}
 
 	/// <summary>
-	/// Returns the raw score bit set, despite the method name.
+	/// Returns the raw score bit set.
 	/// </summary>
-	public int WriteBlankLine()
+	public int GetScore()
 	{
 		return score;
 	}
@@ -292,8 +292,7 @@ public class VcRedistChecker : LogWriter
 								baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, probe.registryView());
 							}
 						}
-						RegistryKey registryKey = null;
-						registryKey = baseKey.OpenSubKey(probe.subkey());
+						RegistryKey registryKey = baseKey.OpenSubKey(probe.subkey());
 						if (registryKey != null)
 						{
 							// A value that is not a string throws InvalidCastException; the empty
@@ -402,7 +401,7 @@ public class VcRedistChecker : LogWriter
 									baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, probe.registryView());
 								}
 							}
-							string exists = null;
+							string foundValue = null;
 							registryKey = baseKey.OpenSubKey(probe.subkey());
 							if (registryKey == null)
 							{
@@ -414,7 +413,7 @@ public class VcRedistChecker : LogWriter
 								// opens.
 								if (probe.valuename() == null)
 								{
-									exists = "(key exists)";
+									foundValue = "(key exists)";
 									found = true;
 								}
 								else
@@ -424,7 +423,7 @@ public class VcRedistChecker : LogWriter
 										string value = (string)registryKey.GetValue(probe.valuename());
 										if (!string.IsNullOrEmpty(value))
 										{
-											exists = value;
+											foundValue = value;
 											found = true;
 										}
 									}
@@ -436,7 +435,7 @@ public class VcRedistChecker : LogWriter
 
 								if (found)
 								{
-									WriteLine(LogWriter.Indent1 + "Value = " + exists);
+									WriteLine(LogWriter.Indent1 + "Value = " + foundValue);
 									// Each matched probe ORs its mask in. Masks 1 and 2 together
 									// give 3, which is the reporting threshold.
 									SetScore(score | probe.scoreMask());

@@ -10,17 +10,17 @@ public class VcRedistDetector : DetectorBase
 	/// Static and shared by all instances and by the static query methods. Each constructor call
 	/// and each detection pass replaces it, so only the latest pass's results are seen.
 	/// </summary>
-	private static SortedList Lst;
+	private static SortedList detectedCheckers;
 	private static VcRedistDetector instance = null;
 	/// <summary>
 	/// Only controls the progress line written before detection. Detection itself runs either way.
 	/// </summary>
-	public static bool IsDetectionEnabled = true;
+	public static bool AnnounceDetection = true;
 	/// <summary>
-	/// This evaluates to 22. Any Product whose integer value is below 22 is never matched against
-	/// the scanner's installed names or installations.
+	/// This evaluates to Vc2015X86. Any Product whose integer value is below it is never matched
+	/// against the scanner's installed names or installations.
 	/// </summary>
-	private static int firstScannedProduct = Math.Min(23, 22);
+	private static int firstScannedProduct = Math.Min((int)Product.Vc2015X64, (int)Product.Vc2015X86);
 
 	/// <summary>
 	/// The event is static, so handlers subscribed once receive messages from every instance.
@@ -446,7 +446,7 @@ public class VcRedistDetector : DetectorBase
 	/// </summary>
 	public VcRedistDetector()
 	{
-		Lst = new SortedList(20);
+		detectedCheckers = new SortedList(20);
 		// This stores this object as the current instance through a setter-only property; nothing
 		// in this class reads it back.
 		Instance = this;
@@ -454,28 +454,28 @@ public class VcRedistDetector : DetectorBase
 
 	/// <summary>
 	/// Logs the start line when enabled, then rebuilds the list of detected packages. Call this
-	/// before ShouldReport, IsProductInstalled or WriteReport, or they will see an empty or stale
+	/// before IsInstalledOrSuperseded, IsProductInstalled or WriteReport, or they will see an empty or stale
 	/// list.
 	/// </summary>
 	public void DetectRedistributables()
 	{
-		if (IsDetectionEnabled)
+		if (AnnounceDetection)
 			WriteLine("Detecting Visual C++ Redistributables...");
 
-		DetectedRedists();
+		RebuildCheckerList();
 	}
 
 	/// <summary>
 	/// Builds a fresh list of every definition whose package loads, refreshing each one before
 	/// storing it.
 	/// </summary>
-	private void DetectedRedists()
+	private void RebuildCheckerList()
 	{
-		int	iIdx = 0;
+		int	nextKey = 0;
 
 		// A new list is created on every pass, so results from an earlier pass never mix with this
 		// one.
-		Lst = new SortedList(20);
+		detectedCheckers = new SortedList(20);
 
 		foreach (ProductDefinition definition in definitions)
 		{
@@ -493,20 +493,20 @@ public class VcRedistDetector : DetectorBase
 			// refreshed state.
 			checker.Refresh();
 
-			// The list was emptied at the start of this pass and iIdx only grows, so the key is
+			// The list was emptied at the start of this pass and nextKey only grows, so the key is
 			// always new here. Any exception from Add is swallowed so that one package cannot stop
 			// the scan of the rest.
 			try
 			{
-				if (!Lst.Contains(iIdx))
-					Lst.Add(iIdx, checker);
+				if (!detectedCheckers.Contains(nextKey))
+					detectedCheckers.Add(nextKey, checker);
 			}
 			catch
 			{
 			}
 
 			// Advances only after a package has loaded, which keeps the keys at 0..n-1.
-			iIdx += 1;
+			nextKey += 1;
 		}
 	}
 
@@ -524,10 +524,10 @@ public class VcRedistDetector : DetectorBase
 		WriteLine("Microsoft Visual C++ Redistributables", true);
 
 		// If nothing has been detected yet, only the first heading is written.
-		if (Lst == null)
+		if (detectedCheckers == null)
 			return;
 
-		foreach (DictionaryEntry entry in Lst)
+		foreach (DictionaryEntry entry in detectedCheckers)
 		{
 			// A failure closing one checker is swallowed so the remaining checkers are still
 			// closed.
@@ -559,7 +559,7 @@ public class VcRedistDetector : DetectorBase
 	/// Returns whether the requested runtime, or a later release it accepts in its place, is
 	/// present.
 	/// </summary>
-	public static bool ShouldReport(Product product)
+	public static bool IsInstalledOrSuperseded(Product product)
 	{
 		// Each check below goes through IsProductInstalled, so it counts both registry hits and
 		// scanner hits.
@@ -626,13 +626,13 @@ public class VcRedistDetector : DetectorBase
 			return false;
 
 		int year = RedistributableExtensions.GetYear(product);
-		Edition edition = RedistributableExtensions.GetArchitecture(product);
+		Architecture architecture = RedistributableExtensions.GetArchitecture(product);
 
 		foreach (InstallationInfo info in DriverScanner.GetInstallations())
 		{
 			// The year test here is "at least" rather than equal. For example, a request for 2015
 			// x86 is met by a scanned 2022 installation whose edition matches x86.
-			if (info != null && info.ReleaseYear >= year && info.Edition == edition)
+			if (info != null && info.ReleaseYear >= year && info.Architecture == architecture)
 				return true;
 		}
 
@@ -647,11 +647,11 @@ public class VcRedistDetector : DetectorBase
 	{
 		try
 		{
-			if (Lst != null)
+			if (detectedCheckers != null)
 			{
 				// Enumerating the static list can fail if a new pass replaces it meanwhile; any
 				// such exception is swallowed and the scanner is still consulted.
-				foreach (DictionaryEntry entry in Lst)
+				foreach (DictionaryEntry entry in detectedCheckers)
 				{
 					VcRedistChecker checker = (VcRedistChecker)entry.Value;
 					// The kind alone is not enough. The checker must also pass
@@ -672,14 +672,14 @@ public class VcRedistDetector : DetectorBase
 	}
 
 	/// <summary>
-	/// Matches only products from firstScannedProduct (22) upward. It first tries the installed
+	/// Matches only products from firstScannedProduct (Vc2015X86) upward. It first tries the installed
 	/// names, then the installation records.
 	/// </summary>
 	private static bool IsListedByScanner(Product product)
 	{
 		try
 		{
-			// Products below 22 go no further, so older runtimes depend on the registry checkers
+			// Products below Vc2015X86 go no further, so older runtimes depend on the registry checkers
 			// alone.
 			if ((int)product < firstScannedProduct)
 				return false;
@@ -744,16 +744,16 @@ public class VcRedistDetector : DetectorBase
 				}
 			}
 
-			// Unlike ShouldReport, this step needs the release year to be equal. For example, a
+			// Unlike IsInstalledOrSuperseded, this step needs the release year to be equal. For example, a
 			// scanned 2022 x64 installation does not make Vc2019X64 count as installed here.
 			if (DriverScanner.GetInstallations() != null && DriverScanner.GetInstallations().Count > 0)
 			{
 				int releaseYear = RedistributableExtensions.GetYear(product);
-				Edition edition = RedistributableExtensions.GetArchitecture(product);
+				Architecture architecture = RedistributableExtensions.GetArchitecture(product);
 
 				foreach (InstallationInfo info in DriverScanner.GetInstallations())
 				{
-					if (info != null && info.ReleaseYear == releaseYear && info.Edition == edition)
+					if (info != null && info.ReleaseYear == releaseYear && info.Architecture == architecture)
 						return true;
 				}
 			}

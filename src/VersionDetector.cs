@@ -5,7 +5,7 @@ using System.Collections;
 public class VersionDetector : LogWriter, DetectorBase
 {
   private static VersionDetector instance;
-  public static bool DetectionEnabled;
+  public static bool AnnounceDetection;
   private static readonly string InstalledVersionsKey;
   private ArrayList lines;
   private ArrayList versions;
@@ -13,7 +13,7 @@ public class VersionDetector : LogWriter, DetectorBase
   /// <summary>
   /// Returns the single shared instance, or null until the first constructor call.
   /// </summary>
-  public static new VersionDetector WriteBlankLine()
+  public static VersionDetector GetInstance()
   {
     return VersionDetector.instance;
   }
@@ -33,7 +33,7 @@ public class VersionDetector : LogWriter, DetectorBase
 
   public override void Refresh()
   {
-    if (VersionDetector.DetectionEnabled)
+    if (VersionDetector.AnnounceDetection)
       LogWriter.WriteLine("Detecting .NET versions...");
     // Versions and lines are rebuilt on every refresh, so Close reflects only the latest scan.
     this.lines = new ArrayList();
@@ -43,8 +43,8 @@ public class VersionDetector : LogWriter, DetectorBase
       // On a 32-bit OS nothing is collected and Close reports none detected.
       if (!Environment.Is64BitOperatingSystem)
         return;
-      RegistryKey baseKey = (RegistryKey) null;
-      RegistryKey setupKey = (RegistryKey) null;
+      RegistryKey baseKey = null;
+      RegistryKey setupKey = null;
       try
       {
         try
@@ -84,16 +84,16 @@ public class VersionDetector : LogWriter, DetectorBase
                   if (string.IsNullOrEmpty(value))
                     continue;
                   value = value.Trim();
-                  Version version = (Version) null;
+                  Version version = null;
                   if (!Version.TryParse(value, out version))
                     continue;
-                  this.versions.Add((object) version);
+                  this.versions.Add(version);
                   prefix = LogWriter.Indent1;
                 }
                 // The name is left-aligned in eight characters, so "Path" with value "C:\x" gives
                 // "Path    : C:\x".
-                string line = string.Format("{0}{1,-8}: {2}", (object) prefix, (object) name, (object) value);
-                this.lines.Add((object) line);
+                string line = string.Format("{0}{1,-8}: {2}", prefix, name, value);
+                this.lines.Add(line);
               }
               hostKey.Close();
             }
@@ -150,19 +150,19 @@ public class VersionDetector : LogWriter, DetectorBase
   /// </summary>
   public static void Start(bool force)
   {
-    if (VersionDetector.WriteBlankLine() == null)
+    if (VersionDetector.GetInstance() == null)
     {
       new VersionDetector();
       force = true;
     }
     if (!force)
       return;
-    VersionDetector.WriteBlankLine().Refresh();
+    VersionDetector.GetInstance().Refresh();
   }
 
   static VersionDetector()
   {
-    VersionDetector.DetectionEnabled = true;
+    VersionDetector.AnnounceDetection = true;
     VersionDetector.InstalledVersionsKey = "SOFTWARE\\dotnet\\Setup\\InstalledVersions";
   }
 }
