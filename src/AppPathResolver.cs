@@ -129,19 +129,19 @@ public class AppPathResolver
         string path = null;
         if (kind == SpecialFolderKind.CommonStartMenu)
         {
-            path = GetSpecialFolderPath(22);
+            path = GetSpecialFolderPath((int)SpecialFolderKind.CommonStartMenu);
         }
         else if (kind == SpecialFolderKind.CommonPrograms)
         {
-            path = GetSpecialFolderPath(23);
+            path = GetSpecialFolderPath((int)SpecialFolderKind.CommonPrograms);
         }
         else if (kind == SpecialFolderKind.CommonDesktopDirectory)
         {
-            path = GetSpecialFolderPath(25);
+            path = GetSpecialFolderPath((int)SpecialFolderKind.CommonDesktopDirectory);
         }
         else if (kind == SpecialFolderKind.ProgramFilesX86)
         {
-            path = GetSpecialFolderPath(42);
+            path = GetSpecialFolderPath((int)SpecialFolderKind.ProgramFilesX86);
         }
         else if (kind == SpecialFolderKind.CommonDocuments)
         {
@@ -153,12 +153,12 @@ public class AppPathResolver
             }
             catch
             {
-                path = GetSpecialFolderPath(46);
+                path = GetSpecialFolderPath((int)SpecialFolderKind.CommonDocuments);
             }
         }
         else if (kind == SpecialFolderKind.Windows)
         {
-            path = GetSpecialFolderPath(36);
+            path = GetSpecialFolderPath((int)SpecialFolderKind.Windows);
         }
         else
         {
@@ -204,8 +204,7 @@ public class AppPathResolver
                         string value = (string)key.GetValue(valueName);
                         if (!string.IsNullOrEmpty(value))
                         {
-                            path = value;
-                            path = RemoveX86Suffix(path);
+                            path = RemoveX86Suffix(value);
                             if (Directory.Exists(path))
                             {
                                 return path;

@@ -10,9 +10,7 @@ public class Crc32 {
    public static uint ComputeChecksum (byte[] datos,
    int offset,
    int count) {
-      Crc32 ms;
-      ms = new Crc32 ();
-      return ms.CalculateCrc (datos, offset, count);
+      return new Crc32 ().CalculateCrc (datos, offset, count);
    }
    /// <summary>
    /// Constructor.
@@ -97,7 +95,7 @@ public class Crc32 {
 /// One CRC-32 step on the table of Crc32: folds one byte into a running value.
 /// </summary>
 public class Crc : Crc32 {
-   public static uint a (uint crc, byte value) {
+   public static uint Update (uint crc, byte value) {
       if (crcTable == null)
          new Crc32 ();
       return crc >> 8 ^ crcTable [(int)crc & 255 ^ value];

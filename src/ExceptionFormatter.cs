@@ -420,7 +420,7 @@ public static partial class ExceptionFormatter
     {
         // The flag is reset before the attempt. It becomes true only after the whole detailed
         // description has been appended.
-        bool flag = false;
+        bool describedFully = false;
         StringBuilder stringBuilder = new StringBuilder();
         stringBuilder.AppendLine("Application.ThreadException:");
         try
@@ -438,22 +438,22 @@ public static partial class ExceptionFormatter
             }
             else
             {
-                flag = false;
+                describedFully = false;
                 try
                 {
                     // This runs the full Detailed layout for the UI-thread exception. The flag
                     // records whether it finished, so the fallback below runs only when it threw.
-                    string str = Describe(args.Exception);
+                    string detailedReport = Describe(args.Exception);
                     stringBuilder.AppendLine(" ");
                     stringBuilder.AppendLine("Caused by...");
                     stringBuilder.AppendLine(" ");
-                    stringBuilder.Append(str);
-                    flag = true;
+                    stringBuilder.Append(detailedReport);
+                    describedFully = true;
                 }
                 catch
                 {
                 }
-                if (!flag)
+                if (!describedFully)
                 {
                     stringBuilder.AppendLine("   Type: " + ex.GetType()?.ToString());
                     if (ex.Message != null)
@@ -477,7 +477,7 @@ public static partial class ExceptionFormatter
 
     public static string DescribeUnhandledException(UnhandledExceptionEventArgs args)
     {
-        bool flag = false;
+        bool describedFully = false;
         StringBuilder stringBuilder = new StringBuilder();
         stringBuilder.AppendLine("Domain.UnhandledException:");
         try
@@ -495,22 +495,22 @@ public static partial class ExceptionFormatter
             }
             else
             {
-                flag = false;
+                describedFully = false;
                 // Describe already includes the inner chain. If it throws, the fallback below
                 // writes type, cause and stack directly, so a report is still produced.
                 try
                 {
-                    string str = Describe(ex);
+                    string detailedReport = Describe(ex);
                     stringBuilder.AppendLine(" ");
                     stringBuilder.AppendLine("Caused by...");
                     stringBuilder.AppendLine(" ");
-                    stringBuilder.Append(str);
-                    flag = true;
+                    stringBuilder.Append(detailedReport);
+                    describedFully = true;
                 }
                 catch
                 {
                 }
-                if (!flag)
+                if (!describedFully)
                 {
                     stringBuilder.AppendLine("   Type: " + ex.GetType()?.ToString());
                     if (ex.Message != null)
@@ -600,11 +600,11 @@ public static partial class ExceptionFormatter
         {
             return ExceptionFormatter.DescribeInvalidOperation((InvalidOperationException)exception, caller, level);
         }
-        // Every Format call in this method goes to the single Format(Exception, ...) overload. The
-        // casts do not change the layout: these types all get the generic BuildReport output.
+        // Every Format call in this method goes to the single Format(Exception, ...) overload: these
+        // types all get the generic BuildReport output.
         if (type == typeof(TimeoutException))
         {
-            return ExceptionFormatter.Format((TimeoutException)exception, caller, level);
+            return ExceptionFormatter.Format(exception, caller, level);
         }
         if (type == typeof(FileNotFoundException))
         {
@@ -620,43 +620,43 @@ public static partial class ExceptionFormatter
         }
         if (type == typeof(System.Net.HttpListenerException))
         {
-            return ExceptionFormatter.Format((System.Net.HttpListenerException)exception, caller, level);
+            return ExceptionFormatter.Format(exception, caller, level);
         }
         if (type == typeof(CommunicationException))
         {
-            return ExceptionFormatter.Format((CommunicationException)exception, caller, level);
+            return ExceptionFormatter.Format(exception, caller, level);
         }
         if (type == typeof(AddressAlreadyInUseException))
         {
-            return ExceptionFormatter.Format((AddressAlreadyInUseException)exception, caller, level);
+            return ExceptionFormatter.Format(exception, caller, level);
         }
         if (type == typeof(EndpointNotFoundException))
         {
-            return ExceptionFormatter.Format((EndpointNotFoundException)exception, caller, level);
+            return ExceptionFormatter.Format(exception, caller, level);
         }
         if (type == typeof(FaultException))
         {
-            return ExceptionFormatter.Format((FaultException)exception, caller, level);
+            return ExceptionFormatter.Format(exception, caller, level);
         }
         if (type == typeof(System.ServiceModel.Security.SecurityNegotiationException))
         {
-            return ExceptionFormatter.Format((System.ServiceModel.Security.SecurityNegotiationException)exception, caller, level);
+            return ExceptionFormatter.Format(exception, caller, level);
         }
         if (type == typeof(System.IdentityModel.Tokens.SecurityTokenValidationException))
         {
-            return ExceptionFormatter.Format((System.IdentityModel.Tokens.SecurityTokenValidationException)exception, caller, level);
+            return ExceptionFormatter.Format(exception, caller, level);
         }
         if (type == typeof(System.Net.Sockets.SocketException))
         {
-            return ExceptionFormatter.Format((System.Net.Sockets.SocketException)exception, caller, level);
+            return ExceptionFormatter.Format(exception, caller, level);
         }
         if (type == typeof(ActionNotSupportedException))
         {
-            return ExceptionFormatter.Format((ActionNotSupportedException)exception, caller, level);
+            return ExceptionFormatter.Format(exception, caller, level);
         }
         if (type == typeof(ProtocolException))
         {
-            return ExceptionFormatter.Format((ProtocolException)exception, caller, level);
+            return ExceptionFormatter.Format(exception, caller, level);
         }
         // WebException derives from InvalidOperationException, so the cast is valid. Its report
         // therefore carries the "InvalidOperationException:" heading.
@@ -666,7 +666,7 @@ public static partial class ExceptionFormatter
         }
         if (type == typeof(System.Security.Cryptography.CryptographicException))
         {
-            return ExceptionFormatter.Format((System.Security.Cryptography.CryptographicException)exception, caller, level);
+            return ExceptionFormatter.Format(exception, caller, level);
         }
         return ExceptionFormatter.Format(exception, caller, level);
     }

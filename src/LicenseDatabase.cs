@@ -341,7 +341,7 @@ public class LicenseDatabase
 		char[] chars = text.ToCharArray();
 		for (int index = 0; index < chars.Length; index++)
 		{
-			checksum += Crc.a(checksum, (byte) chars[index]);
+			checksum += Crc.Update(checksum, (byte) chars[index]);
 		}
 		return checksum;
 	}

@@ -124,11 +124,11 @@ public sealed class PointerStream : Stream
 
 			throw new ObjectDisposedException ("stream", "Stream is closed");
 
-		var bte = Marshal.ReadByte (this.pointer);
+		var value = Marshal.ReadByte (this.pointer);
 
 		Increment (1);
 
-		return bte;
+		return value;
 
 	}
 
@@ -184,12 +184,12 @@ public sealed class PointerStream : Stream
 
 
 
-	void Increment (int v)
+	void Increment (int count)
 
 	{
 
 		// The position counts every byte handed out since construction.
-		this.position += v;
+		this.position += count;
 
 		long address;
 
@@ -201,7 +201,7 @@ public sealed class PointerStream : Stream
 
 			address = this.pointer.ToInt32 ();
 
-		this.pointer = (IntPtr)(address + v);
+		this.pointer = (IntPtr)(address + count);
 
 	}
 

@@ -3,7 +3,7 @@ using System.Security.Principal;
 
 public static class PrivilegeChecker
 {
-    private static string mLogPath;
+    private static string lastErrorMessage;
     /// <summary>
     /// Any failure while building the principal counts as "not an administrator" rather than being
     /// thrown to the caller.
@@ -12,12 +12,12 @@ public static class PrivilegeChecker
     {
         try
         {
-            WindowsPrincipal wp = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-            return wp != null && wp.IsInRole(WindowsBuiltInRole.Administrator);
+            WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+            return principal != null && principal.IsInRole(WindowsBuiltInRole.Administrator);
         }
-        catch (Exception msg)
+        catch (Exception ex)
         {
-            LogErr(msg.Message);
+            RecordError(ex.Message);
             return false;
         }
     }
@@ -26,12 +26,12 @@ public static class PrivilegeChecker
     {
         try
         {
-            WindowsPrincipal wp = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-            return wp != null && wp.IsInRole(WindowsBuiltInRole.PowerUser);
+            WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+            return principal != null && principal.IsInRole(WindowsBuiltInRole.PowerUser);
         }
-        catch (Exception msg)
+        catch (Exception ex)
         {
-            LogErr(msg.Message);
+            RecordError(ex.Message);
             return false;
         }
     }
@@ -39,8 +39,8 @@ public static class PrivilegeChecker
     /// <summary>
     /// Only the most recent error message is kept; each call overwrites the previous one.
     /// </summary>
-    private static void LogErr(string s)
+    private static void RecordError(string message)
     {
-        mLogPath = s;
+        lastErrorMessage = message;
     }
 }

@@ -12,7 +12,7 @@ public class PythonDetector : DetectorBase
 
     private static LogSink messageSink;
 
-    private List<WindowsVersion> versions = new List<WindowsVersion>();
+    private List<ParsedVersion> versions = new List<ParsedVersion>();
 
     public PythonDetector()
     {
@@ -167,7 +167,7 @@ public class PythonDetector : DetectorBase
       string[] outputLines = { };
       int i = 0;
       string line = String.Empty;
-      WindowsVersion version = null;
+      ParsedVersion version = null;
 
       if (IsVerbose)
       {
@@ -190,7 +190,7 @@ public class PythonDetector : DetectorBase
           continue;
         }
 
-        version = WindowsVersion.Parse(line);
+        version = ParsedVersion.Parse(line);
         // Lines that do not parse, or parse to an invalid version, are skipped without being
         // reported.
         if (version == null || !version.IsVersionValid)

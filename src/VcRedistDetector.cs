@@ -788,7 +788,7 @@ public class VcRedistDetector : DetectorBase
 			// next record.
 			try
 			{
-				if (!info.MatchesName(suffix))
+				if (!info.MatchesArchitectureSuffix(suffix))
 					continue;
 
 				// From 2015 on, any installation at or above the version counts, because these
@@ -799,7 +799,7 @@ public class VcRedistDetector : DetectorBase
 					if (info.IsAtLeast(year, version))
 						return true;
 				}
-				else if (info.MatchesExactRelease(year, version))
+				else if (info.IsSameYearAndAtLeast(year, version))
 				{
 					return true;
 				}

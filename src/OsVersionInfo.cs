@@ -12,7 +12,7 @@ public static class OsVersionInfo
 
 	private static string cachedWindowsDisplayVersion = null;
 
-	private static string cachedWindows10Name = null;
+	private static string cachedReleaseId = null;
 
 	private static string unknownOS = "<unknown>";
 
@@ -37,7 +37,7 @@ public static class OsVersionInfo
 
 	public static string GetReleaseId()
 	{
-		if (string.IsNullOrEmpty(cachedWindows10Name))
+		if (string.IsNullOrEmpty(cachedReleaseId))
 		{
 			string releaseId = "";
 			if (IsWindows10)
@@ -51,11 +51,11 @@ public static class OsVersionInfo
 				{
 					// Only a non-empty result is cached, so a failed or empty read is retried on
 					// the next call and the method may return null.
-					cachedWindows10Name = releaseId;
+					cachedReleaseId = releaseId;
 				}
 			}
 		}
-		return cachedWindows10Name;
+		return cachedReleaseId;
 	}
 
 	private static string ReadReleaseId(Microsoft.Win32.RegistryView registryView)
@@ -67,16 +67,16 @@ public static class OsVersionInfo
 			return null;
 		}
 		string text = null;
-		Microsoft.Win32.RegistryKey registryKey2 = null;
+		Microsoft.Win32.RegistryKey currentVersionKey = null;
 		try
 		{
-			Microsoft.Win32.RegistryKey registryKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, registryView);
-			if (registryKey != null)
+			Microsoft.Win32.RegistryKey baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, registryView);
+			if (baseKey != null)
 			{
-				registryKey2 = registryKey.OpenSubKey(OsVersionInfo.CurrentVersionKeyPath);
-				if (registryKey2 != null)
+				currentVersionKey = baseKey.OpenSubKey(OsVersionInfo.CurrentVersionKeyPath);
+				if (currentVersionKey != null)
 				{
-					text = (string)registryKey2.GetValue(OsVersionInfo.ReleaseIdValueName);
+					text = (string)currentVersionKey.GetValue(OsVersionInfo.ReleaseIdValueName);
 					if (text != null)
 					{
 						text = text.Trim();
@@ -92,9 +92,9 @@ public static class OsVersionInfo
 		}
 		finally
 		{
-			if (registryKey2 != null)
+			if (currentVersionKey != null)
 			{
-				registryKey2.Close();
+				currentVersionKey.Close();
 			}
 		}
 		return text;
@@ -185,10 +185,10 @@ public static class OsVersionInfo
 		try
 		{
 			text = Environment.OSVersion.VersionString;
-			string text2 = OsVersionInfo.GetOsVersionName();
-			if (!string.IsNullOrEmpty(text2))
+			string versionName = OsVersionInfo.GetOsVersionName();
+			if (!string.IsNullOrEmpty(versionName))
 			{
-				text = text + " (" + text2 + ")";
+				text = text + " (" + versionName + ")";
 			}
 		}
 		catch
@@ -211,23 +211,23 @@ public static class OsVersionInfo
 					while (managementObjectEnumerator.MoveNext())
 					{
 						ManagementObject managementObject = (ManagementObject)managementObjectEnumerator.Current;
-						object value = managementObject["caption"];
-						if (value != null)
+						object caption = managementObject["caption"];
+						if (caption != null)
 						{
 							// Text is appended for every returned instance without a separator,
 							// and returns "" when the query fails or finds nothing.
-							text += value.ToString();
+							text += caption.ToString();
 						}
 						else
 						{
 							text += "unknown";
 						}
-						object value2 = managementObject["ProductType"];
-						if (value2 != null)
+						object productTypeValue = managementObject["ProductType"];
+						if (productTypeValue != null)
 						{
 							// The cast assumes WMI returns ProductType as a uint; any other type
 							// throws and is swallowed below, leaving only the caption text.
-							uint productType = (uint)value2;
+							uint productType = (uint)productTypeValue;
 							switch (productType)
 							{
 							case 1u:
@@ -254,7 +254,7 @@ public static class OsVersionInfo
 		return text;
 	}
 }
-public class WindowsVersion
+public class ParsedVersion
 {
 	public Version Version { get; private set; }
 
@@ -272,7 +272,7 @@ public class WindowsVersion
 		}
 	}
 
-	public WindowsVersion(Version version)
+	public ParsedVersion(Version version)
 	{
 		this.Version = version;
 	}
@@ -281,7 +281,7 @@ public class WindowsVersion
 	/// Returns null for null, blank or unparseable input and never throws; Version.TryParse needs
 	/// two to four numeric parts.
 	/// </summary>
-	public static WindowsVersion Parse(string stringValue)
+	public static ParsedVersion Parse(string stringValue)
 	{
 		try
 		{
@@ -297,7 +297,7 @@ public class WindowsVersion
 			Version version = null;
 			if (Version.TryParse(stringValue, out version))
 			{
-				return new WindowsVersion(version);
+				return new ParsedVersion(version);
 			}
 			return null;
 		}
