@@ -690,7 +690,7 @@ public static partial class ExceptionFormatter
             return;
         }
         builder.AppendLine("   Stack:");
-        foreach (string line in LicenseLineUtil.a(LicenseLineUtil.a(stackTrace)))
+        foreach (string line in LicenseLineUtil.WithoutBlankLines(LicenseLineUtil.SplitLines(stackTrace)))
         {
             builder.AppendLine("      " + line.Trim());
         }

@@ -31,7 +31,7 @@ public class InstallationInfo
 		// corrupt the last token parsed as the version.
 		line = line.TrimEnd(new char[0]);
 		string[] tokens = line.Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-		int tokenCount = LicenseLineUtil.c(tokens);
+		int tokenCount = LicenseLineUtil.Count(tokens);
 		if (tokenCount < 2)
 		{
 			return null;
@@ -65,7 +65,7 @@ public class InstallationInfo
 		}
 		string architectureSuffix;
 		// Any line without an "(x86)" token is treated as 64-bit.
-		if (LicenseLineUtil.a(tokens, "(x86)"))
+		if (LicenseLineUtil.Contains(tokens, "(x86)"))
 		{
 			architectureSuffix = "(x86)";
 		}

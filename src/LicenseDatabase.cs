@@ -314,11 +314,11 @@ public class LicenseDatabase
 		string text;
 		if (lines[0].EndsWith("\n"))
 		{
-			text = LicenseLineUtil.b(lines);
+			text = LicenseLineUtil.Concat(lines);
 		}
 		else
 		{
-			text = LicenseLineUtil.a("\n", lines);
+			text = LicenseLineUtil.Join("\n", lines);
 		}
 		if (!text.EndsWith("\n"))
 		{
@@ -399,7 +399,7 @@ public class LicenseDatabase
 		{
 			lines[index] = null;
 		}
-		lines = LicenseLineUtil.a(lines);
+		lines = LicenseLineUtil.WithoutBlankLines(lines);
 		return lines;
 	}
 

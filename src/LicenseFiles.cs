@@ -37,7 +37,7 @@ public class LicenseBase
 
     public static bool IsEmpty(string[] lines)
     {
-        return LicenseLineUtil.a(lines).Length == 0;
+        return LicenseLineUtil.WithoutBlankLines(lines).Length == 0;
     }
 
     /// <summary>
@@ -46,7 +46,7 @@ public class LicenseBase
     /// </summary>
     public static bool IsValid(string[] lines)
     {
-        foreach (string line in LicenseLineUtil.a(lines))
+        foreach (string line in LicenseLineUtil.WithoutBlankLines(lines))
         {
             string text = line.Trim();
             string allowed = text.StartsWith("!") ? "0123456789" : LicenseCipher.Digits + "abcdef:";
@@ -64,7 +64,7 @@ public class LicenseBase
     public virtual bool Parse(string[] lines)
     {
         records = new ArrayList();
-        foreach (string line in LicenseLineUtil.a(lines))
+        foreach (string line in LicenseLineUtil.WithoutBlankLines(lines))
         {
             string text = line.Trim();
             if (!text.StartsWith("!"))
@@ -191,7 +191,7 @@ public class UpgradeFile : LicenseBase
 
     public override bool Parse(string[] lines)
     {
-        string[] kept = LicenseLineUtil.a(lines);
+        string[] kept = LicenseLineUtil.WithoutBlankLines(lines);
         data = kept.Length == 1 ? LicenseCipher.b(kept[0], LicenseKey) : new char[0];
         return data.Length == 16 && OldLockNumber() > 0 && NewLockNumber() > 0 && CreatedTime() > 0u;
     }

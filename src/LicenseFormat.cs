@@ -249,7 +249,7 @@ public static class LicenseLineUtil
     /// <summary>
     /// Drops null and blank entries.
     /// </summary>
-    public static string[] a(string[] lines)
+    public static string[] WithoutBlankLines(string[] lines)
     {
         List<string> kept = new List<string>();
         foreach (string line in lines ?? new string[0])
@@ -262,27 +262,27 @@ public static class LicenseLineUtil
         return kept.ToArray();
     }
 
-    public static string[] a(string text)
+    public static string[] SplitLines(string text)
     {
         return (text ?? "").Replace("\r", "").Split('\n');
     }
 
-    public static string b(string[] lines)
+    public static string Concat(string[] lines)
     {
         return string.Concat(lines);
     }
 
-    public static string a(string separator, string[] lines)
+    public static string Join(string separator, string[] lines)
     {
         return string.Join(separator, lines);
     }
 
-    public static int c(string[] lines)
+    public static int Count(string[] lines)
     {
         return lines == null ? 0 : lines.Length;
     }
 
-    public static bool a(string[] lines, string value)
+    public static bool Contains(string[] lines, string value)
     {
         return lines != null && Array.IndexOf(lines, value) >= 0;
     }

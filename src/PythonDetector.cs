@@ -144,7 +144,7 @@ public class PythonDetector : DetectorBase
     private string[] SplitLines(string text)
     {
       int i = 0;
-      string[] resStringArray = LicenseLineUtil.a(text);
+      string[] resStringArray = LicenseLineUtil.SplitLines(text);
 
       if (LicenseLineUtil.IsNullOrEmpty(resStringArray))
       {
@@ -158,7 +158,7 @@ public class PythonDetector : DetectorBase
         resStringArray[i] = resStringArray[i].Replace("\t", "   ");
       }
 
-      resStringArray = LicenseLineUtil.a(resStringArray);
+      resStringArray = LicenseLineUtil.WithoutBlankLines(resStringArray);
       return resStringArray;
     }
 
