@@ -22,32 +22,31 @@ public static partial class DriverScanner
 			{
 				return;
 			}
-			string[] array = subKeyNames;
-			for (int num = 0; num < array.Length; num++)
+			for (int index = 0; index < subKeyNames.Length; index++)
 			{
-				string text = array[num];
-				AddKbNumber(text, updates);
-				RegistryKey registryKey = null;
+				string subKeyName = subKeyNames[index];
+				AddKbNumber(subKeyName, updates);
+				RegistryKey subKey = null;
 				try
 				{
 					try
 					{
-						registryKey = key.OpenSubKey(text, false);
-						if (registryKey != null)
+						subKey = key.OpenSubKey(subKeyName, false);
+						if (subKey != null)
 						{
-							CollectKbNumbers(text, registryKey, updates);
+							CollectKbNumbers(subKeyName, subKey, updates);
 						}
 					}
 					catch (Exception ex)
 					{
-						SendErrorDetail(text + ": " + ex.Message);
+						SendErrorDetail(subKeyName + ": " + ex.Message);
 					}
 				}
 				finally
 				{
-					if (registryKey != null)
+					if (subKey != null)
 					{
-						registryKey.Close();
+						subKey.Close();
 					}
 				}
 			}
@@ -76,13 +75,13 @@ public static partial class DriverScanner
 			{
 				return;
 			}
-			int num = start + 2;
+			int position = start + 2;
 			// Only digits directly after the first "KB" count, so "KB1234567x" yields "KB1234567".
-			while (num < text.Length && char.IsDigit(text, num))
+			while (position < text.Length && char.IsDigit(text, position))
 			{
-				num++;
+				position++;
 			}
-			int end = num;
+			int end = position;
 			// Requires "KB" plus at least three digits; e.g. "KB12" spans 4 characters and is
 			// skipped, "KB123" spans 5 and is kept.
 			if (end - start < 5)
@@ -104,59 +103,58 @@ public static partial class DriverScanner
 
 	private static ArrayList ReadUninstallEntries(RegistryView view)
 	{
-		ArrayList arrayList = new ArrayList();
+		ArrayList entries = new ArrayList();
 		// A 32-bit system has no 64-bit view, so asking for it returns an empty list instead of
 		// reading the 32-bit view again.
 		if (!Environment.Is64BitOperatingSystem && view == RegistryView.Registry64)
 		{
-			return arrayList;
+			return entries;
 		}
-		RegistryKey registryKey2 = null;
+		RegistryKey uninstallKey = null;
 		try
 		{
-			RegistryKey registryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view);
-			if (registryKey == null)
+			RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view);
+			if (baseKey == null)
 			{
-				return arrayList;
+				return entries;
 			}
-			registryKey2 = registryKey.OpenSubKey(uninstallKeyPath, false);
-			registryKey.Close();
-			if (registryKey2 == null)
+			uninstallKey = baseKey.OpenSubKey(uninstallKeyPath, false);
+			baseKey.Close();
+			if (uninstallKey == null)
 			{
-				return arrayList;
+				return entries;
 			}
-			string[] array = registryKey2.GetSubKeyNames();
-			if (array == null || array.Length == 0)
+			string[] subKeyNames = uninstallKey.GetSubKeyNames();
+			if (subKeyNames == null || subKeyNames.Length == 0)
 			{
-				return arrayList;
+				return entries;
 			}
-			string[] array2 = array;
-			for (int num = 0; num < array2.Length; num++)
+			for (int index = 0; index < subKeyNames.Length; index++)
 			{
-				string item = array2[num];
-				RegistryKey registryKey3 = registryKey2.OpenSubKey(item);
-				if (registryKey3 == null)
+				string subKeyName = subKeyNames[index];
+				RegistryKey entryKey = uninstallKey.OpenSubKey(subKeyName);
+				if (entryKey == null)
 				{
 					continue;
 				}
-				UninstallEntry details = new UninstallEntry();
+				UninstallEntry entry = new UninstallEntry();
 				try
 				{
-					details.DisplayName = (string)registryKey3.GetValue("DisplayName");
+					entry.DisplayName = (string)entryKey.GetValue("DisplayName");
 				}
 				catch
 				{
 				}
 				try
 				{
-					details.DisplayVersion = (string)registryKey3.GetValue("DisplayVersion");
+					entry.DisplayVersion = (string)entryKey.GetValue("DisplayVersion");
 				}
 				catch
 				{
 				}
 				try
 				{
-					details.InstallLocation = (string)registryKey3.GetValue("InstallLocation");
+					entry.InstallLocation = (string)entryKey.GetValue("InstallLocation");
 				}
 				catch
 				{
@@ -165,19 +163,19 @@ public static partial class DriverScanner
 				// can appear once per view.
 				if (view == RegistryView.Registry64)
 				{
-					details.ViewSuffix = "_64";
+					entry.ViewSuffix = "_64";
 				}
 				else
 				{
-					details.ViewSuffix = "_32";
+					entry.ViewSuffix = "_32";
 				}
 				// Entries without a display name are dropped, which leaves out nameless uninstall
 				// keys.
-				if (!string.IsNullOrEmpty(details.DisplayName))
+				if (!string.IsNullOrEmpty(entry.DisplayName))
 				{
-					arrayList.Add(details);
+					entries.Add(entry);
 				}
-				registryKey3.Close();
+				entryKey.Close();
 			}
 		}
 		catch
@@ -185,17 +183,17 @@ public static partial class DriverScanner
 		}
 		finally
 		{
-			if (registryKey2 != null)
+			if (uninstallKey != null)
 			{
-				registryKey2.Close();
+				uninstallKey.Close();
 			}
 		}
-		return arrayList;
+		return entries;
 	}
 
 	private static ArrayList ListSubdirectoryNames(string path)
 	{
-		ArrayList arrayList = new ArrayList();
+		ArrayList names = new ArrayList();
 		try
 		{
 			if (!string.IsNullOrEmpty(path))
@@ -212,10 +210,10 @@ public static partial class DriverScanner
 					{
 						// Names are lower-cased and deduplicated, so callers should compare
 						// against lower-case names.
-						string text = directoryInfo.Name.ToLowerInvariant();
-						if (!arrayList.Contains(text))
+						string name = directoryInfo.Name.ToLowerInvariant();
+						if (!names.Contains(name))
 						{
-							arrayList.Add(text);
+							names.Add(name);
 						}
 					}
 					catch
@@ -227,7 +225,7 @@ public static partial class DriverScanner
 		catch
 		{
 		}
-		return arrayList;
+		return names;
 	}
 
 	private static string FindKeyword(string name)
@@ -239,13 +237,12 @@ public static partial class DriverScanner
 		}
 		// Every keyword is checked and the last match in array order wins, so that order decides
 		// the result when several match.
-		string[] array = keywords;
-		for (int num = 0; num < array.Length; num++)
+		for (int index = 0; index < keywords.Length; index++)
 		{
-			string text = array[num];
-			if (!string.IsNullOrEmpty(text) && name.Contains(text))
+			string keyword = keywords[index];
+			if (!string.IsNullOrEmpty(keyword) && name.Contains(keyword))
 			{
-				result = text;
+				result = keyword;
 			}
 		}
 		return result;
@@ -285,11 +282,11 @@ public static partial class DriverScanner
 		{
 			return false;
 		}
-		for (int num = 0; num < pattern.Length; num++)
+		for (int index = 0; index < pattern.Length; index++)
 		{
-			char c = pattern[num];
-			char c2 = version[num];
-			if (c != 'x' && c != c2)
+			char expected = pattern[index];
+			char actual = version[index];
+			if (expected != 'x' && expected != actual)
 			{
 				return false;
 			}
