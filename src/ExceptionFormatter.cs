@@ -600,8 +600,8 @@ public static partial class ExceptionFormatter
         {
             return ExceptionFormatter.DescribeInvalidOperation((InvalidOperationException)exception, caller, level);
         }
-        // Every Format call in this method goes to the single Format(Exception, ...) overload: these
-        // types all get the generic BuildReport output.
+        // Every Format call in this method goes to the single Format(Exception, ...) overload:
+        // these types all get the generic BuildReport output.
         if (type == typeof(TimeoutException))
         {
             return ExceptionFormatter.Format(exception, caller, level);

@@ -56,8 +56,8 @@ internal class FrameworkDetector : LogWriter {
         }
     }
     /// <summary>
-    /// Defaults describe "not installed". Refresh sets Installed and InstalledVersion only on a match, so
-    /// these values stay when any check fails.
+    /// Defaults describe "not installed". Refresh sets Installed and InstalledVersion only on a
+    /// match, so these values stay when any check fails.
     /// </summary>
     public FrameworkDetector() {
         Edition = FrameworkVersion.None;
@@ -68,9 +68,9 @@ internal class FrameworkDetector : LogWriter {
         Installed = false;
     }
     /// <summary>
-    /// Builds the description from Edition and InstalledVersion. 2.0 and 3.0 add "(SPn)" only for a level
-    /// above zero, while 3.5 SP always adds it, because that edition only matches when a level
-    /// above zero was read.
+    /// Builds the description from Edition and InstalledVersion. 2.0 and 3.0 add "(SPn)" only for a
+    /// level above zero, while 3.5 SP always adds it, because that edition only matches when a
+    /// level above zero was read.
     /// </summary>
     public string GetDescription() {
         string text;
@@ -350,8 +350,9 @@ internal class FrameworkDetector : LogWriter {
             if (!string.IsNullOrEmpty(version)) {
                 version = version.Trim();
             }
-            // A key without Version is accepted only for 2.0 on OS version 5.1. There InstalledVersion is
-            // built from the directory and Increment, e.g. Increment "42" gives "2.0.50727.42".
+            // A key without Version is accepted only for 2.0 on OS version 5.1. There
+            // InstalledVersion is built from the directory and Increment, e.g. Increment "42" gives
+            // "2.0.50727.42".
             if (string.IsNullOrEmpty(version)) {
                 if (Edition != FrameworkVersion.Net20) {
                     return;

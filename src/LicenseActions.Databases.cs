@@ -470,8 +470,8 @@ public static partial class LicenseActions
                 previous = current;
                 combined = (ChangeHandler)Delegate.Combine( previous, value );
                 // Delegates are immutable, so each change builds a new chain and publishes it only
-                // if ChangeHandlers still holds the value read; otherwise another thread got in first
-                // and the loop retries with the newer chain.
+                // if ChangeHandlers still holds the value read; otherwise another thread got in
+                // first and the loop retries with the newer chain.
                 current = Interlocked.CompareExchange( ref ChangeHandlers, combined, previous );
             } while ( current != previous );
         }

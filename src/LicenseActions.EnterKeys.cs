@@ -323,8 +323,8 @@ public static partial class LicenseActions
             }
 
             StringBuilder versionText = new StringBuilder();
-            // A driver major version of 0 means no driver version was found; the same test later decides whether
-            // version checks run.
+            // A driver major version of 0 means no driver version was found; the same test later
+            // decides whether version checks run.
             if (driverLock.DriverMajor() != 0)
             {
                 versionText.AppendFormat("Sentinel USB driver version: {0}.{1}.{2}", driverLock.DriverMajor(), driverLock.DriverMinor(), driverLock.DriverBuild());
@@ -344,7 +344,8 @@ public static partial class LicenseActions
                 WriteWarning("Licensing under terminal services is not supported");
             }
 
-            // lockCustomerId is read separately, so a failure here still lets the lock number be tried.
+            // lockCustomerId is read separately, so a failure here still lets the lock number be
+            // tried.
             try
             {
                 lockCustomerId = (int)driverLock.ReadCustomerId();
@@ -487,8 +488,8 @@ public static partial class LicenseActions
         WriteInfo(string.Format("{0}Detected lock:     {1}", "      ", driverChecker.LockDetected));
         WriteSeparator();
 
-        // Skipped when the driver could not be created or reported a major version of 0, so driverLock is
-        // never dereferenced while null.
+        // Skipped when the driver could not be created or reported a major version of 0, so
+        // driverLock is never dereferenced while null.
         if (driverLock != null && driverLock.DriverMajor() > 0)
         {
             // An Outdated driver blocks the install.

@@ -93,8 +93,8 @@ public static partial class LicenseActions
                     "      ", result, DriverLock.GetErrorMessage(result), stage));
             }
 
-            // A driver major version of zero is the case for an unknown driver version; any other value counts
-            // as detected.
+            // A driver major version of zero is the case for an unknown driver version; any other
+            // value counts as detected.
             if (sentinel.DriverMajor() != 0)
             {
                 WriteInfo(String.Format("{0}Sentinel USB driver version: {1}.{2}.{3}", "      ", sentinel.DriverMajor(), sentinel.DriverMinor(), sentinel.DriverBuild()));

@@ -454,8 +454,8 @@ public class VcRedistDetector : DetectorBase
 
 	/// <summary>
 	/// Logs the start line when enabled, then rebuilds the list of detected packages. Call this
-	/// before IsInstalledOrSuperseded, IsProductInstalled or WriteReport, or they will see an empty or stale
-	/// list.
+	/// before IsInstalledOrSuperseded, IsProductInstalled or WriteReport, or they will see an empty
+	/// or stale list.
 	/// </summary>
 	public void DetectRedistributables()
 	{
