@@ -66,7 +66,7 @@ public class LicenseUpdateForm : Form
         LicenseDatabase.AddLogHandler(Write);
         DriverScanner.AddScanHandler(Write);
         VcRedistDetector.MessageWritten += Write;
-        LogWriter.SubscribeErrorRaised(Write);
+        LogWriter.SubscribeMessageWritten(Write);
     }
 
     public string Messages
@@ -102,7 +102,7 @@ public class LicenseUpdateForm : Form
         LicenseDatabase.RemoveLogHandler(Write);
         DriverScanner.RemoveScanHandler(Write);
         VcRedistDetector.MessageWritten -= Write;
-        LogWriter.UnsubscribeErrorRaised(Write);
+        LogWriter.UnsubscribeMessageWritten(Write);
         base.OnFormClosed(e);
     }
 

@@ -275,43 +275,43 @@ public class LogWriter
 
     public delegate void MessageHandler(object sender, LogMessage message);
 
-    private static MessageHandler _ErrorRaised;
+    private static MessageHandler _MessageWritten;
 
-    public static void SubscribeErrorRaised(MessageHandler value)
+    public static void SubscribeMessageWritten(MessageHandler value)
     {
-        MessageHandler current = _ErrorRaised;
+        MessageHandler current = _MessageWritten;
         MessageHandler previous;
 
         do
         {
             previous = current;
             MessageHandler combined = (MessageHandler)Delegate.Combine(previous, value);
-            current = System.Threading.Interlocked.CompareExchange(ref _ErrorRaised, combined, previous);
+            current = System.Threading.Interlocked.CompareExchange(ref _MessageWritten, combined, previous);
         }
         while ((object)current != (object)previous);
     }
 
-    public static void UnsubscribeErrorRaised(MessageHandler value)
+    public static void UnsubscribeMessageWritten(MessageHandler value)
     {
-        MessageHandler current = _ErrorRaised;
+        MessageHandler current = _MessageWritten;
         MessageHandler previous;
 
         do
         {
             previous = current;
             MessageHandler removed = (MessageHandler)Delegate.Remove(previous, value);
-            current = System.Threading.Interlocked.CompareExchange(ref _ErrorRaised, removed, previous);
+            current = System.Threading.Interlocked.CompareExchange(ref _MessageWritten, removed, previous);
         }
         while ((object)current != (object)previous);
     }
 
-    protected static void RaiseErrorRaised(LogMessage e)
+    protected static void RaiseMessageWritten(LogMessage e)
     {
         try
         {
             // Handlers receive a null sender because this is raised from static code. A null
             // message is never passed on.
-            MessageHandler handler = _ErrorRaised;
+            MessageHandler handler = _MessageWritten;
 
             if (handler != null && e != null)
             {
@@ -323,29 +323,29 @@ public class LogWriter
         }
     }
 
-    protected static void ReportError(LogMessage e)
+    protected static void WriteMessage(LogMessage e)
     {
-        LogWriter.RaiseErrorRaised(e);
+        LogWriter.RaiseMessageWritten(e);
     }
 
     /// <summary>
-    /// Informational lines go through the error channel, so anyone listening for errors also
-    /// receives ordinary log text.
+    /// Informational lines go through the same message channel as every other line, so anyone
+    /// listening to it receives ordinary log text too.
     /// </summary>
     protected static void WriteLine(string Message)
     {
-        LogWriter.ReportError(new LogMessage(LogCategories.a, Message));
+        LogWriter.WriteMessage(new LogMessage(LogCategories.a, Message));
     }
 
     protected static void WriteLine(string Message, bool Done)
     {
-        LogWriter.ReportError(new LogMessage(LogCategories.a, Message, Done));
+        LogWriter.WriteMessage(new LogMessage(LogCategories.a, Message, Done));
     }
 
     protected static void WriteBlankLine()
     {
         // A single space is used rather than an empty string, so the line is not empty.
-        LogWriter.ReportError(new LogMessage(LogCategories.a, " "));
+        LogWriter.WriteMessage(new LogMessage(LogCategories.a, " "));
     }
 }
 

@@ -500,7 +500,7 @@ public class VcRedistChecker : LogWriter
 		// is shared by every checker instance.
 		if (verboseLogging)
 		{
-			LogWriter.ReportError(new LogMessage(LogCategories.a, msg));
+			LogWriter.WriteMessage(new LogMessage(LogCategories.a, msg));
 		}
 	}
 }
